@@ -1,0 +1,65 @@
+using ElroNex.DataObjects;
+using ElroNex.WebServiceAPI;
+using MahApps.Metro.Controls;
+using Newtonsoft.Json.Linq;
+using System;
+using System.Collections.Generic;
+using System.Net.Http;
+using System.Windows;
+using System.Windows.Documents;
+using System.Windows.Input;
+using System.Windows.Controls;
+
+namespace ElroNex.Windows
+{
+    /// <summary>
+    /// Interaction logic for AddNewMemberWindow.xaml
+    /// </summary>
+    public partial class AddNewMemberWindow : MetroWindow 
+    {
+        public AddNewMemberWindow()
+        {
+            InitializeComponent();
+        }
+
+        private void CancelInviteDialog_Click(object sender, RoutedEventArgs e)
+        {
+            this.Close();
+        }
+
+        /// <summary>
+        /// Disables the whole window for the duration of the call so a second click cannot send a
+        /// duplicate invite.
+        /// </summary>
+        private async void InviteBtn_Click(object sender, RoutedEventArgs e)
+        {
+            this.IsEnabled = false;
+            List<String> TeamIds = new List<string>();
+            // Only the text before the first comma is sent; any further addresses are ignored.
+            string[] emailAddress = InviteEmail.Text.Split(',');
+
+            foreach (Team t in AllTeamsListBox.SelectedItems)
+            {
+                TeamIds.Add(Convert.ToString(t.Id));
+            }
+            Mouse.OverrideCursor = Cursors.Wait;
+            // MakeAdminBtn.IsChecked is read with .Value, which assumes the toggle is never in the
+            // indeterminate (null) state.
+            JObject response = await TeamsServiceAPI.InviteUser(emailAddress[0], TeamIds, MakeAdminBtn.IsChecked.Value);
+            Mouse.OverrideCursor = null;
+            // A null response means the call failed; otherwise the server's "response" field is
+            // shown as-is.
+            if (response != null)
+            {
+                App.ShowMessage(response["response"].ToString(), true);
+                InviteEmail.Text = "";
+            }
+            else
+            {
+                App.ShowMessage("Failed to invite user", true);
+            }
+            this.IsEnabled = true;
+            this.Close();
+        }
+    }
+}
