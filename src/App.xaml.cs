@@ -12,7 +12,6 @@ using Microsoft.Win32;
 using System.IO;
 using System.Net.NetworkInformation;
 using System.Web;
-using Google.Apis.Analytics.v3.Data;
 using System.Net.Http;
 using System.Net.Security;
 using System.Security.Authentication;

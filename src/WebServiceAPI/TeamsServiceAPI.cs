@@ -12,7 +12,6 @@ using System.Collections;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using ElroNex.DataObjects;
-using ElroNex.Controllers;
 using Microsoft.Win32;
 using System.Net;
 

@@ -1,0 +1,10 @@
+// Stand-in for MahApps.Metro's WindowCommands: the row of commands a MetroWindow shows in its title area.
+using System.Windows;
+using System.Windows.Controls;
+
+namespace MahApps.Metro.Controls
+{
+    public class WindowCommands : ItemsControl
+    {
+    }
+}
