@@ -117,7 +117,7 @@ namespace ElroNex
             if(!string.IsNullOrEmpty(ElroNex.Properties.Settings.Default.OfflinePIN)){
                 this.StartupUri = new Uri("Windows/CheckPINWindow.xaml", UriKind.Relative);
             } else {
-                this.StartupUri = new Uri("Windows/SigninWindow.xaml", UriKind.Relative);
+                this.StartupUri = new Uri("SignInWindow.xaml", UriKind.Relative);
             }
         }
 

@@ -1,0 +1,58 @@
+using ElroNex.WebServiceAPI;
+using MahApps.Metro.Controls;
+using Newtonsoft.Json.Linq;
+using System.Windows;
+
+namespace ElroNex
+{
+    /// <summary>
+    /// Interaction logic for ForgotPasswordWindow.xaml
+    /// </summary>
+    public partial class ForgotPasswordWindow : MetroWindow
+    {
+        public ForgotPasswordWindow()
+        {
+            InitializeComponent();
+            EmailTextBox.Focus();
+        }
+
+        private async void SendBtn_Click(object sender, RoutedEventArgs e)
+        {
+            if (EmailTextBox.Text.Trim().Length == 0)
+            {
+                App.ShowMessage("Please fill email field", true);
+                return;
+            }
+            if (!Utils.IsValidEmail(EmailTextBox.Text.Trim()))
+            {
+                App.ShowMessage("Please enter a valid email address", true);
+                return;
+            }
+
+            ProgressContainer.Visibility = Visibility.Visible;
+            Progress.IsActive = true;
+            JObject response = await TeamsServiceAPI.AskResetPassword(EmailTextBox.Text.Trim());
+            Progress.IsActive = false;
+            ProgressContainer.Visibility = Visibility.Collapsed;
+
+            if (response == null)
+            {
+                App.ShowMessage("Failed to reset password. Please try again.", true);
+                return;
+            }
+            if (response["status"] == null || response["status"].ToString() != "success")
+            {
+                App.ShowMessage(response["message"] != null ? response["message"].ToString() : "Failed to reset password. Please try again.", true);
+                return;
+            }
+
+            App.ShowMessage(response["message"] != null ? response["message"].ToString() : "Password reset requested", true);
+            this.Close();
+        }
+
+        private void CancelBtn_Click(object sender, RoutedEventArgs e)
+        {
+            this.Close();
+        }
+    }
+}
