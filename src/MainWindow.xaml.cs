@@ -138,7 +138,7 @@ namespace ElroNex
             {
                 _MemberSearchText = value;
 
-                OnPropertyChanged("MembersSearchText");
+                OnPropertyChanged("MemberSearchText");
             }
         }
 
@@ -262,6 +262,8 @@ namespace ElroNex
                 LoadTemplates();
 
 			RecordDetailsControl.callbacks = this;
+            // The details pane's favourite toggle (Tag is its record) saves like the list star.
+            RecordDetailsCtrl.MakeFavoriteBtn.Click += FavoriteBtn_Click;
 
             InputManager.Current.PreProcessInput += OnActivity;
             // The timer ticks once a day while enabled, and each tick stores the mouse position
@@ -624,7 +626,7 @@ namespace ElroNex
         /// Offline, team browsing works only when offline mode is on. SaveRecordIfModified must
         /// return true before switching, so the switch waits on a pending edit.
         /// </summary>
-        private void Team_Selected(object sender, SelectionChangedEventArgs e)
+        private async void Team_Selected(object sender, SelectionChangedEventArgs e)
         {
             if (!Preferences.Instance.IsOfflineEnabled && !App.IsInternetConnected)
             {
@@ -633,7 +635,7 @@ namespace ElroNex
             }
             var selectedTeam = (Team)TeamsListBox.SelectedItem;
 
-            if (selectedTeam != null && RecordDetailsCtrl.SaveRecordIfModified())
+            if (selectedTeam != null && await RecordDetailsCtrl.SaveRecordIfModified())
             {
                 this.RecordSearchText = "";
                 ShowTeamRecords(selectedTeam);
@@ -865,7 +867,7 @@ namespace ElroNex
                 App.ShowMessage("FeatureNotAvailable", false);
                 return;
             }
-            if (RecordDetailsCtrl.SaveRecordIfModified())
+            if (await RecordDetailsCtrl.SaveRecordIfModified())
             {
                 if (User.Instance.AllRecords.Count > 0)
                 {
@@ -1140,6 +1142,8 @@ namespace ElroNex
             var record = new Record();
             MainView.Visibility = Visibility.Hidden;
             EditView.Visibility = Visibility.Visible;
+            RecordDetailsCtrlEdit.IsEditing = true;
+            RecordDetailsCtrlEdit.RecordDetailsGrid.Visibility = Visibility.Visible;
             RecordDetailsCtrlEdit.CurrentRecord = record;
             RecordDetailsCtrlEdit.PrepareEditView(TeamsListBox.SelectedIndex != -1 ? (Team)TeamsListBox.SelectedItem : null);
             RecordDetailsCtrlEdit.TypeComboGrid.Visibility = Visibility.Visible;
@@ -1362,6 +1366,8 @@ namespace ElroNex
         {
             MainView.Visibility = Visibility.Hidden;
             RecordDetailsCtrlEdit.TypeComboGrid.Visibility = Visibility.Hidden;
+            RecordDetailsCtrlEdit.IsEditing = true;
+            RecordDetailsCtrlEdit.RecordDetailsGrid.Visibility = Visibility.Visible;
             RecordDetailsCtrlEdit.CurrentRecord = new Record().Copy(record);
             RecordDetailsCtrlEdit.PreEditRecord();
             EditView.Visibility = Visibility.Visible;
@@ -1445,7 +1451,7 @@ namespace ElroNex
 
         /// <summary>
         /// The record is removed from AllRecords, from the list on screen and from the offline
-        /// store. The count properties are then raised so the bound counts update.
+        /// store. The bound counts are then read again.
         /// </summary>
         public void OnDeleteRecordSuccess(Record record)
         {
@@ -1485,10 +1491,8 @@ namespace ElroNex
                     RefreshRecordsListView(team.Records);
                     break;
             }
-            this.OnPropertyChanged("FavoriteRecordsCount");
-            this.OnPropertyChanged("MyRecordsCount");
-            this.OnPropertyChanged("SharedRecordsCount");
-            this.OnPropertyChanged("AllRecordsCount");
+            BindingOperations.GetBindingExpressionBase(PersonalRecordsCount, TextBlock.TextProperty).UpdateTarget();
+            BindingOperations.GetBindingExpressionBase(FavoritesRecordCountText, TextBlock.TextProperty).UpdateTarget();
             
         }
 
@@ -1498,6 +1502,8 @@ namespace ElroNex
             MainView.Visibility = Visibility.Hidden;
             
             RecordDetailsCtrlEdit.TypeComboGrid.Visibility = Visibility.Hidden;
+            RecordDetailsCtrlEdit.IsEditing = true;
+            RecordDetailsCtrlEdit.RecordDetailsGrid.Visibility = Visibility.Visible;
             RecordDetailsCtrlEdit.CurrentRecord = new Record().Copy(record);
             RecordDetailsCtrlEdit.PrepareEditView(null);
             EditView.Visibility = Visibility.Visible;
@@ -1726,7 +1732,6 @@ namespace ElroNex
                 Utils.ClearCache();
                 Properties.Settings.Default.OfflinePIN ="";
                 Properties.Settings.Default.IsOfflineEnabled = false;
-                Properties.Settings.Default.Upgrade();
                 Properties.Settings.Default.Save();
                 Preferences.Instance.IsOfflineEnabled = false;
             }

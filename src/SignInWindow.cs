@@ -5,14 +5,29 @@ using System.Resources;
 using System.Windows;
 using System.Windows.Controls;
 using ElroNex.Database;
+using ElroNex.WebServiceAPI;
 
 namespace ElroNex
 {
-    public partial class SignInWindow : MahApps.Metro.Controls.MetroWindow
+    public partial class SignInWindow : MahApps.Metro.Controls.MetroWindow, ICallbackCriticalAuthError
     {
         public SignInWindow()
         {
             this.InitializeComponent();
+            // Sign-in requests can already end in OnUnauthorized; MainWindow takes over later.
+            TeamsServiceAPI.refCallbackCriticalAuthError = this;
+        }
+
+        /// <summary>
+        /// The stored sign-in could not be renewed, so its refresh token is dropped before the
+        /// restart; otherwise the new copy would retry the same automatic sign-in.
+        /// </summary>
+        public void OnCriticalAuthError()
+        {
+            Utils.ResetOneSetting("RefreshToken");
+            Properties.Settings.Default.Save();
+            System.Diagnostics.Process.Start(System.Windows.Application.ResourceAssembly.Location);
+            System.Windows.Application.Current.Shutdown();
         }
 
         private string GoogleUserId = "";

@@ -46,7 +46,7 @@ namespace ElroNex
             set
             {
                 _MemberSearchText = value;
-                OnPropertyChanged("MembersSearchText");
+                OnPropertyChanged("MemberSearchText");
 
                 // Null or empty clears the filter.
                 if (value == "" || value == null)

@@ -508,6 +508,19 @@ namespace ElroNex.Custom
             callbacks.OnCancelEdit();
         }
 
+        private void ActivityBtn_Click(object sender, RoutedEventArgs e)
+        {
+            if (!App.IsInternetConnected)
+            {
+                App.ShowMessage("FeatureNotAvailable");
+                return;
+            }
+
+            Window window = new RecordActivityWindow(CurrentRecord.Id);
+            window.Owner = Window.GetWindow(this);
+            window.ShowDialog();
+        }
+
         private void PostEditRecord()
         {
         }
@@ -653,7 +666,7 @@ namespace ElroNex.Custom
         }
         #endregion
 
-        internal bool SaveRecordIfModified()
+        internal async Task<bool> SaveRecordIfModified()
         {
             if (IsEditing)
             {
@@ -672,7 +685,7 @@ namespace ElroNex.Custom
 
                     if (result == MessageBoxResult.Yes)
                     {
-                        return SaveRecord().Result;
+                        return await SaveRecord();
                     }
                 }
             }
@@ -780,7 +793,8 @@ namespace ElroNex.Custom
 
             // With offline mode on and no connection, the record is read from the local store.
             // When online, the fetched record is written to that store with hasPermission copied
-            // into it, except while a full offline download is running.
+            // into it as 1 or 0, the form the list parser reads, except while a full offline
+            // download is running.
             if (Preferences.Instance.IsOfflineEnabled && !App.IsInternetConnected)
             {
                 response = OfflineDataManager.GetRecord(recordId, isOrgRecord);
@@ -793,7 +807,7 @@ namespace ElroNex.Custom
                     if (response["status"].ToString() != "error" && !App.IsDownloadingOfflineData)
                     {
                         JObject record = (JObject)response["record"];
-                        record.Add("hasPermission", response["hasPermission"]);
+                        record.Add("hasPermission", (bool)response["hasPermission"] ? 1 : 0);
                         OfflineDataManager.UpdateRecord(recordId, record);
                     }                    
                 }
@@ -853,7 +867,7 @@ namespace ElroNex.Custom
                         recordType = (TypesCombo.SelectedItem as RecordType).Id;
                     }
 
-                    JResult = await TeamsServiceAPI.CreateRecord(1, CurrentRecord);
+                    JResult = await TeamsServiceAPI.CreateRecord(recordType, CurrentRecord);
                     if (JResult != null && JResult["status"].ToString() == "success")
                     {
                         // The new Id must be set before the folder, icon and attachment calls
@@ -896,7 +910,7 @@ namespace ElroNex.Custom
                             {
                                 if (!String.IsNullOrEmpty(attach.Name))
                                 {
-                                    JResult = await TeamsServiceAPI.CreateUpdateAttachment(CurrentRecord.Id, CurrentRecord.OrgId, attach.PathFileName);
+                                    JResult = await TeamsServiceAPI.CreateUpdateAttachment(CurrentRecord.Id, CurrentRecord.OrgId, attach.PathFileName, attach.Id);
                                     if (JResult == null ||
                                         JResult["status"].ToString() != "success")
                                     {
@@ -1474,8 +1488,8 @@ namespace ElroNex.Custom
                 // same MaskConverter binding so the box follows the field again.
                 MultiBinding multi = new MultiBinding();
                 multi.Mode = BindingMode.OneWay;
-                Binding bind = new Binding("IsChecked");
-                bind.ElementName = "EditRecordBtn";
+                Binding bind = new Binding("IsEditing");
+                bind.ElementName = "Control";
                 multi.Bindings.Add(bind); multi.Bindings.Add(new Binding("IsMask"));
                 multi.Bindings.Add(new Binding("IsPassword"));
                 multi.Bindings.Add(new Binding("Value"));
@@ -1843,9 +1857,9 @@ namespace ElroNex.Custom
                 return;
             }
 
-            this.CurrentTypeIndex = foldersCmb.SelectedIndex;
+            int currentFolderIndex = foldersCmb.SelectedIndex;
 
-            if (this.CurrentTypeIndex > -1)
+            if (currentFolderIndex > -1)
             {
                 Folder selectedFolder = (Folder)foldersCmb.SelectedItem;
                 if (selectedFolder != null)

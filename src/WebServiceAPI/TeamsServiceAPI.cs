@@ -813,7 +813,7 @@ namespace ElroNex.WebServiceAPI
             return ParseResponse(res);
         }
 
-        public static async Task<JObject> UpdateRecordUserIcon(int id, int orgId, bool imageOnly, string imageFileName, string fieldName, string fieldValue)
+        public static async Task<JObject> UpdateRecordUserIcon(int id, int orgId, bool imageOnly, string imageFileName, string fieldName = "", string fieldValue = "")
         {
             // Create
             MultipartFormDataContent formContent = new MultipartFormDataContent(NetworkCall.Boundary);

@@ -30,7 +30,7 @@ namespace ElroNex.Windows
             string name = TeamNameTextBox.Text.Trim();
             if (String.IsNullOrEmpty(name))
             {
-                App.ShowMessage("Please enter team name", true);
+                App.ShowMessage("Please fill team name field", true);
                 return;
             }
             List<Member> members = MembersListBox.SelectedItems.Cast<Member>().ToList();
@@ -50,7 +50,7 @@ namespace ElroNex.Windows
             }
             if (response["status"] != null && response["status"].ToString() == "success")
             {
-                ViewModel.Instance.RefreshTeams();
+                await ViewModel.Instance.RefreshTeams();
                 this.DialogResult = true;
             }
             else

@@ -25,17 +25,17 @@ namespace ElroNex.Windows
             string email = EmailTextBox.Text.Trim();
             if (String.IsNullOrEmpty(email))
             {
-                App.ShowMessage("Please enter email", true);
+                App.ShowMessage("Please fill email field", true);
                 return;
             }
             if (!Utils.IsValidEmail(email))
             {
-                App.ShowMessage("Please enter a valid email", true);
+                App.ShowMessage("Please enter a valid email address", true);
                 return;
             }
             if (String.IsNullOrEmpty(PasswordBox.Password))
             {
-                App.ShowMessage("Please enter password", true);
+                App.ShowMessage("Please fill password field", true);
                 return;
             }
 

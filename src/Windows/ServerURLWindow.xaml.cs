@@ -24,9 +24,10 @@ namespace ElroNex.Windows
                 return;
             }
             Uri uri;
-            if (!Uri.TryCreate(url, UriKind.Absolute, out uri) || (uri.Scheme != Uri.UriSchemeHttps && uri.Scheme != Uri.UriSchemeHttp))
+            // Only https is taken: the start checks the server certificate for this URL.
+            if (!Uri.TryCreate(url, UriKind.Absolute, out uri) || uri.Scheme != Uri.UriSchemeHttps)
             {
-                App.ShowMessage("Please enter a valid server URL", true);
+                App.ShowMessage("Please enter a valid https server URL", true);
                 return;
             }
 

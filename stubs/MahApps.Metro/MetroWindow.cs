@@ -10,6 +10,7 @@ namespace MahApps.Metro.Controls
 
         static MetroWindow()
         {
+            // The template in Themes/Generic.xaml docks RightWindowCommands top-right above the content.
             DefaultStyleKeyProperty.OverrideMetadata(typeof(MetroWindow), new FrameworkPropertyMetadata(typeof(MetroWindow)));
         }
 

@@ -9,6 +9,12 @@ namespace MahApps.Metro.Controls
         public static readonly DependencyProperty IsActiveProperty =
             DependencyProperty.Register("IsActive", typeof(bool), typeof(ProgressRing), new FrameworkPropertyMetadata(true));
 
+        static ProgressRing()
+        {
+            // Themes/Generic.xaml spins an arc while IsActive and collapses it otherwise.
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(ProgressRing), new FrameworkPropertyMetadata(typeof(ProgressRing)));
+        }
+
         public bool IsActive
         {
             get { return (bool)GetValue(IsActiveProperty); }

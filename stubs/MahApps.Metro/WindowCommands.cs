@@ -6,5 +6,10 @@ namespace MahApps.Metro.Controls
 {
     public class WindowCommands : ItemsControl
     {
+        static WindowCommands()
+        {
+            // Themes/Generic.xaml lays the commands out in one horizontal row.
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(WindowCommands), new FrameworkPropertyMetadata(typeof(WindowCommands)));
+        }
     }
 }

@@ -1,0 +1,70 @@
+using ElroNex.DataObjects;
+using ElroNex.WebServiceAPI;
+using MahApps.Metro.Controls;
+using Newtonsoft.Json.Linq;
+using System.Windows;
+
+namespace ElroNex
+{
+    /// <summary>
+    /// Interaction logic for ChangePasswordWindow.xaml
+    /// </summary>
+    public partial class ChangePasswordWindow : MetroWindow
+    {
+        public ChangePasswordWindow()
+        {
+            InitializeComponent();
+            CurrentPassword.Focus();
+        }
+
+        private async void Save_Click(object sender, RoutedEventArgs e)
+        {
+            if (CurrentPassword.Password.Length == 0)
+            {
+                App.ShowMessage("Please fill current password field", true);
+                return;
+            }
+            if (NewPassword.Password.Length == 0)
+            {
+                App.ShowMessage("Please fill new password field", true);
+                return;
+            }
+            if (ConfirmPassword.Password != NewPassword.Password)
+            {
+                App.ShowMessage("Entered passwords didn't match", true);
+                return;
+            }
+
+            ProgressContainer.Visibility = Visibility.Visible;
+            Progress.IsActive = true;
+            JObject response = await TeamsServiceAPI.ChangePassword(CurrentPassword.Password, NewPassword.Password);
+            Progress.IsActive = false;
+            ProgressContainer.Visibility = Visibility.Collapsed;
+
+            if (response == null)
+            {
+                App.ShowMessage("Failed to change password. Please try again.", true);
+                return;
+            }
+            if (response["status"] == null || response["status"].ToString() != "success")
+            {
+                App.ShowMessage(response["message"] != null ? response["message"].ToString() : "Failed to change password. Please try again.", true);
+                return;
+            }
+
+            // OnUnauthorized signs in again with the stored password, so it must follow the change.
+            // An empty one marks a Google sign-in and is kept.
+            if (!string.IsNullOrEmpty(User.Instance.Password))
+            {
+                User.Instance.Password = NewPassword.Password;
+            }
+            App.ShowMessage("PasswordChanged");
+            Close();
+        }
+
+        private void Cancel_Click(object sender, RoutedEventArgs e)
+        {
+            Close();
+        }
+    }
+}
