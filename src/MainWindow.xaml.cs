@@ -254,6 +254,7 @@ namespace ElroNex
 
 
             ViewModel.Instance.RefreshTeams();
+            RefreshOrganizationDetails();
             GetAllFolders();
             
             // Offline, the templates are not loaded here; StartAddRecord loads them on demand when
@@ -719,6 +720,8 @@ namespace ElroNex
             if (jsonObject != null)
             {
                 User.Instance.ParseOrgDetails(jsonObject);
+                if (Properties.Settings.Default.IsOfflineEnabled && App.IsInternetConnected && !App.IsDownloadingOfflineData)
+                    OfflineDataManager.UpdateOrgDetails(jsonObject);
                 
                 if (SelectedRecordsList == EnumSelectedList.eTeamRecords && User.Instance.MyTeams != null && User.Instance.MyTeams.Count > 0)
                 {
@@ -1208,7 +1211,7 @@ namespace ElroNex
                         {
                             try
                             {
-                                var creatorpic = (string)(array[0] as JObject).Properties().ElementAt(0);
+                                var creatorpic = (string)(array[0] as JObject).Properties().ElementAt(0).Value;
                                 notification.CreatorPic = new BitmapImage(new Uri(creatorpic));
                             }
                             catch (Exception)

@@ -304,11 +304,23 @@ namespace ElroNex
         }
 
         /// <summary>
-        /// Saves the user's current team list; the argument is ignored.
+        /// Replaces the stored team list with the user's current one; the argument is ignored.
         /// </summary>
         internal static void UpdateTeams(JObject jObject)
         {
+            Database.OfflineDatabase.Instance.Open();
+            Database.OfflineDatabase.Instance.ExecuteCommand(Database.SQLiteConstants.Query_DeleteOrgTeamsTable);
             Database.OfflineDatabase.Instance.SaveOrgTeams(DataObjects.User.Instance.MyTeamsJson.ToString());
+        }
+
+        /// <summary>
+        /// Replaces the stored organization details, which GetOrganizationDetails reads offline.
+        /// </summary>
+        internal static void UpdateOrgDetails(JObject jObject)
+        {
+            Database.OfflineDatabase.Instance.Open();
+            Database.OfflineDatabase.Instance.ExecuteCommand(Database.SQLiteConstants.Query_DeleteOrgDetailsTable);
+            Database.OfflineDatabase.Instance.SaveOrgDetails(jObject.ToString());
         }
     }
 }

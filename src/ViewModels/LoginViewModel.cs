@@ -230,18 +230,14 @@ namespace ElroNex.ViewModels
 
             ErrorObj err = new ErrorObj() { Code = ErrorObj.ErrorCode.Success, Message = "" };
             User.Instance.ParseLoginResponse(err, result);
-            // A Failure with multi-factor forced opens the code window; the login window closes as
-            // successful only if that window returns true.
+            // A Failure with multi-factor forced opens the code window; the caller opens the main
+            // window and closes the login window once this returns.
             if (err.Code != ErrorObj.ErrorCode.Success)
             {
                 if (err.Code == ErrorObj.ErrorCode.Failure && User.Instance.IsMultiFactorForced)
                 {
                     ElroNex.Windows.MultiFactorCodeWindow multiFactorWindow = new ElroNex.Windows.MultiFactorCodeWindow();
-                    if ((bool)multiFactorWindow.ShowDialog())
-                    {
-                        aClass.DialogResult = true;
-                        aClass.Close();
-                    }
+                    multiFactorWindow.ShowDialog();
                 }
                 else
                 {

@@ -206,21 +206,13 @@ namespace ElroNex
 
         public async Task<ErrorObj> AddFolder(string folderName)
         {
-            if (string.IsNullOrWhiteSpace(folderName))
-                return new ErrorObj() { Code = ErrorObj.ErrorCode.Failure, Message = "Please enter a folder name." };
-
-            // The name is sent as a path segment, so it is escaped to stay one segment.
-            JObject reply = await TeamsServiceAPI.CreateFolder(Uri.EscapeDataString(folderName.Trim()));
+            JObject reply = await TeamsServiceAPI.CreateFolder(folderName);
             return ToErrorObj(reply, "Failed to add folder. Please try again.");
         }
 
         public async Task<ErrorObj> EditFolder(Folder folder)
         {
-            if (folder == null || string.IsNullOrWhiteSpace(folder.Name))
-                return new ErrorObj() { Code = ErrorObj.ErrorCode.Failure, Message = "Please enter a folder name." };
-
-            Folder request = new Folder() { Id = folder.Id, Name = Uri.EscapeDataString(folder.Name.Trim()) };
-            JObject reply = await TeamsServiceAPI.EditFolder(request);
+            JObject reply = await TeamsServiceAPI.EditFolder(folder);
             return ToErrorObj(reply, "Failed to rename folder. Please try again.");
         }
 
