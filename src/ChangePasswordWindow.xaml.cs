@@ -48,16 +48,10 @@ namespace ElroNex
             }
             if (response["status"] == null || response["status"].ToString() != "success")
             {
-                App.ShowMessage(response["message"] != null ? response["message"].ToString() : "Failed to change password. Please try again.", true);
+                App.ShowMessage(User.GetMessage(response, "Failed to change password. Please try again."), true);
                 return;
             }
 
-            // OnUnauthorized signs in again with the stored password, so it must follow the change.
-            // An empty one marks a Google sign-in and is kept.
-            if (!string.IsNullOrEmpty(User.Instance.Password))
-            {
-                User.Instance.Password = NewPassword.Password;
-            }
             App.ShowMessage("PasswordChanged");
             Close();
         }

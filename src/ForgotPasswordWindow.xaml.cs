@@ -1,3 +1,4 @@
+using ElroNex.DataObjects;
 using ElroNex.WebServiceAPI;
 using MahApps.Metro.Controls;
 using Newtonsoft.Json.Linq;
@@ -42,11 +43,11 @@ namespace ElroNex
             }
             if (response["status"] == null || response["status"].ToString() != "success")
             {
-                App.ShowMessage(response["message"] != null ? response["message"].ToString() : "Failed to reset password. Please try again.", true);
+                App.ShowMessage(User.GetMessage(response, "Failed to reset password. Please try again."), true);
                 return;
             }
 
-            App.ShowMessage(response["message"] != null ? response["message"].ToString() : "Password reset requested", true);
+            App.ShowMessage(User.GetMessage(response, "Password reset requested"), true);
             this.Close();
         }
 

@@ -39,11 +39,6 @@ namespace ElroNex
                 App.ShowMessage("Please fill password field", true);
                 return;
             }
-            if (ConfirmPassword.Password != Password.Password)
-            {
-                App.ShowMessage("Entered passwords didn't match", true);
-                return;
-            }
 
             ProgressContainer.Visibility = Visibility.Visible;
             Progress.IsActive = true;
@@ -60,11 +55,11 @@ namespace ElroNex
             }
             if (response["status"] == null || response["status"].ToString() != "success")
             {
-                App.ShowMessage(response["message"] != null ? response["message"].ToString() : "Failed to sign up. Please try again.", true);
+                App.ShowMessage(User.GetMessage(response, "Failed to sign up. Please try again."), true);
                 return;
             }
 
-            App.ShowMessage(response["message"] != null ? response["message"].ToString() : "Signed up successfully", true);
+            App.ShowMessage(User.GetMessage(response, "Signed up successfully"), true);
             ShowSignIn();
         }
 

@@ -117,11 +117,7 @@ namespace ElroNex.DataObjects
             if (IsSet (result["multiFactorForced"]))
             {
                 IsMultiFactorForced = true;
-                string token = ReadString (result["challenge_token"]);
-                // Some replies nest the challenge inside the multiFactorForced object.
-                if (token == null && result["multiFactorForced"] is JObject)
-                    token = ReadString (result["multiFactorForced"]["challenge_token"]);
-                ChallengeToken = token;
+                ChallengeToken = ReadString (result["challenge_token"]);
                 err.Code = ErrorObj.ErrorCode.Failure;
                 err.Message = GetMessage (result, "Please enter the verification code.");
                 return;
@@ -334,16 +330,22 @@ namespace ElroNex.DataObjects
             return text == null || (text != "0" && !string.Equals (text, "false", StringComparison.OrdinalIgnoreCase));
         }
 
-        private static string GetMessage (JObject result, string fallback)
+        /// <summary>
+        /// The service's text of a reply: "response", else "message" or "error"; a list there is
+        /// not a message. Without a reply or a text the fallback is given.
+        /// </summary>
+        internal static string GetMessage (JObject result, string fallback)
         {
-            string message = ReadString (result["message"]) ?? ReadString (result["response"]) ?? ReadString (result["error"]);
+            if (result == null)
+                return fallback;
+            string message = ReadString (result["response"]) ?? ReadString (result["message"]) ?? ReadString (result["error"]);
             return string.IsNullOrEmpty (message) ? fallback : message;
         }
 
         /// <summary>
         /// Only plain values are read; objects, lists and JSON null give null.
         /// </summary>
-        private static string ReadString (JToken token)
+        internal static string ReadString (JToken token)
         {
             JValue value = token as JValue;
             if (value == null || value.Type == JTokenType.Null)
@@ -351,7 +353,7 @@ namespace ElroNex.DataObjects
             return value.ToString ();
         }
 
-        private static int ReadInt (JToken token)
+        internal static int ReadInt (JToken token)
         {
             int number;
             return int.TryParse (ReadString (token), out number) ? number : 0;

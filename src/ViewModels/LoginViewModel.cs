@@ -185,6 +185,44 @@ namespace ElroNex.ViewModels
                 return;
             }
 
+            // Any error other than a forced multi-factor request is retried once with refreshed
+            // Google tokens.
+            if (result["status"].ToString() == "error" && result["multiFactorForced"] == null)
+            {
+                await RefreshToken();
+
+                result = await TeamsServiceAPI.LoginWithGoogle(User.Instance.GoogleAuthCode, UserName, Email, GoogleUserId, User.Instance.GoogleIdToken);
+            }
+
+            CheckTrialEnded(aClass, result, _currentDateTime);
+
+            // "0" is stored when the response has no oauth_upgrade field.
+            User.Instance.oauthCode = result["oauth_upgrade"] != null ? result["oauth_upgrade"].ToString() : "0";
+
+            ErrorObj err = new ErrorObj() { Code = ErrorObj.ErrorCode.Success, Message = "" };
+            User.Instance.ParseLoginResponse(err, result);
+            // A Failure with multi-factor forced opens the code window; the caller opens the main
+            // window and closes the login window once this returns.
+            if (err.Code != ErrorObj.ErrorCode.Success)
+            {
+                if (err.Code == ErrorObj.ErrorCode.Failure && User.Instance.IsMultiFactorForced)
+                {
+                    ElroNex.Windows.MultiFactorCodeWindow multiFactorWindow = new ElroNex.Windows.MultiFactorCodeWindow();
+                    multiFactorWindow.ShowDialog();
+                }
+                else
+                {
+                    App.ShowMessage(err.Message, true);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Shows the trial-ended notice and restarts the application when the login reply's
+        /// trial has ended by the given moment.
+        /// </summary>
+        internal void CheckTrialEnded(MetroWindow aClass, JObject result, DateTime _currentDateTime)
+        {
             if (result["user"] != null)
             {
                 var user = result["user"] as JObject;
@@ -213,35 +251,6 @@ namespace ElroNex.ViewModels
                             System.Windows.Application.Current.Shutdown();
                         }
                     }
-                }
-            }
-
-            // Any error other than a forced multi-factor request is retried once with refreshed
-            // Google tokens.
-            if (result["status"].ToString() == "error" && result["multiFactorForced"] == null)
-            {
-                await RefreshToken();
-
-                result = await TeamsServiceAPI.LoginWithGoogle(User.Instance.GoogleAuthCode, UserName, Email, GoogleUserId, User.Instance.GoogleIdToken);
-            }
-
-            // "0" is stored when the response has no oauth_upgrade field.
-            User.Instance.oauthCode = result["oauth_upgrade"] != null ? result["oauth_upgrade"].ToString() : "0";
-
-            ErrorObj err = new ErrorObj() { Code = ErrorObj.ErrorCode.Success, Message = "" };
-            User.Instance.ParseLoginResponse(err, result);
-            // A Failure with multi-factor forced opens the code window; the caller opens the main
-            // window and closes the login window once this returns.
-            if (err.Code != ErrorObj.ErrorCode.Success)
-            {
-                if (err.Code == ErrorObj.ErrorCode.Failure && User.Instance.IsMultiFactorForced)
-                {
-                    ElroNex.Windows.MultiFactorCodeWindow multiFactorWindow = new ElroNex.Windows.MultiFactorCodeWindow();
-                    multiFactorWindow.ShowDialog();
-                }
-                else
-                {
-                    App.ShowMessage(err.Message, true);
                 }
             }
         }

@@ -56,9 +56,9 @@ namespace ElroNex
                     reply = await TeamsServiceAPI.GetTeams(User.Instance.id, User.Instance.Organization.Id);
                 }
 
-                if (reply == null || ReadString(reply["status"]) == "error")
+                if (reply == null || User.ReadString(reply["status"]) == "error")
                 {
-                    Log.Instance.WriteLine("RefreshTeams - " + GetMessage(reply, "no reply"));
+                    Log.Instance.WriteLine("RefreshTeams - " + User.GetMessage(reply, "no reply"));
                     return;
                 }
 
@@ -195,10 +195,10 @@ namespace ElroNex
             {
                 folders.Add(new Folder
                 {
-                    Id = ReadInt(jsonFolder["id"]),
-                    Name = ReadString(jsonFolder["name"]) ?? "",
-                    UserId = ReadInt(jsonFolder["user_id"]),
-                    Description = ReadString(jsonFolder["description"])
+                    Id = User.ReadInt(jsonFolder["id"]),
+                    Name = User.ReadString(jsonFolder["name"]) ?? "",
+                    UserId = User.ReadInt(jsonFolder["user_id"]),
+                    Description = User.ReadString(jsonFolder["description"])
                 });
             }
             return folders;
@@ -291,42 +291,10 @@ namespace ElroNex
             if (reply == null)
                 return new ErrorObj() { Code = ErrorObj.ErrorCode.Failure, Message = failureMessage };
 
-            if (ReadString(reply["status"]) == "error")
-                return new ErrorObj() { Code = ErrorObj.ErrorCode.Failure, Message = GetMessage(reply, failureMessage) };
+            if (User.ReadString(reply["status"]) == "error")
+                return new ErrorObj() { Code = ErrorObj.ErrorCode.Failure, Message = User.GetMessage(reply, failureMessage) };
 
-            return new ErrorObj() { Code = ErrorObj.ErrorCode.Success, Message = GetMessage(reply, "") };
-        }
-
-        /// <summary>
-        /// The server's text is in "response" or "message"; a list in "response" is not a message.
-        /// </summary>
-        private static string GetMessage(JObject reply, string fallback)
-        {
-            if (reply != null)
-            {
-                foreach (string key in new[] { "response", "message" })
-                {
-                    JToken token = reply[key];
-                    if (token != null && token.Type == JTokenType.String && token.ToString().Length > 0)
-                        return token.ToString();
-                }
-            }
-            return fallback;
-        }
-
-        private static string ReadString(JToken token)
-        {
-            if (token == null || token.Type == JTokenType.Null)
-                return null;
-            return token.ToString();
-        }
-
-        private static int ReadInt(JToken token)
-        {
-            int value;
-            if (token != null && int.TryParse(token.ToString(), out value))
-                return value;
-            return 0;
+            return new ErrorObj() { Code = ErrorObj.ErrorCode.Success, Message = User.GetMessage(reply, "") };
         }
 
         #endregion

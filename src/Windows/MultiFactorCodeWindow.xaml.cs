@@ -1,7 +1,9 @@
 using ElroNex.DataObjects;
 using ElroNex.WebServiceAPI;
 using MahApps.Metro.Controls;
+using ElroNex.ViewModels;
 using Newtonsoft.Json.Linq;
+using System;
 using System.Linq;
 using System.Windows;
 
@@ -38,6 +40,8 @@ namespace ElroNex.Windows
 
             ProgressContainer.Visibility = Visibility.Visible;
             Progress.IsActive = true;
+            // Taken before the call, as for the login reply's trial check.
+            DateTime currentDateTime = DateTime.Now;
             JObject response = await TeamsServiceAPI.Verify2FCode(User.Instance.ChallengeToken, digitCode, TrustCheckBox.IsChecked == true);
             Progress.IsActive = false;
             ProgressContainer.Visibility = Visibility.Collapsed;
@@ -49,9 +53,11 @@ namespace ElroNex.Windows
             }
             if (response["status"] != null && response["status"].ToString() == "error")
             {
-                App.ShowMessage(response["message"] != null ? response["message"].ToString() : "Failed to verify code. Please try again.", true);
+                App.ShowMessage(User.GetMessage(response, "Failed to verify code. Please try again."), true);
                 return;
             }
+
+            LoginViewModel.LInstance.CheckTrialEnded(this, response, currentDateTime);
 
             ErrorObj err = new ErrorObj() { Code = ErrorObj.ErrorCode.Success, Message = "" };
             User.Instance.ParseLoginResponse(err, response);

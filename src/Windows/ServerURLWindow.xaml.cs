@@ -1,4 +1,3 @@
-using System;
 using System.Windows;
 
 namespace ElroNex.Windows
@@ -21,13 +20,6 @@ namespace ElroNex.Windows
             if (url.Length == 0)
             {
                 App.ShowMessage("Please fill server URL field", true);
-                return;
-            }
-            Uri uri;
-            // Only https is taken: the start checks the server certificate for this URL.
-            if (!Uri.TryCreate(url, UriKind.Absolute, out uri) || uri.Scheme != Uri.UriSchemeHttps)
-            {
-                App.ShowMessage("Please enter a valid https server URL", true);
                 return;
             }
 

@@ -88,22 +88,20 @@ namespace ElroNex.Tests
             var user = new User();
             var err = new ErrorObj();
 
-            user.ParseLoginResponse(err, JObject.Parse("{status:'error', message:'Wrong password'}"));
+            user.ParseLoginResponse(err, JObject.Parse("{status:'error', response:'Wrong password'}"));
 
             Assert.Equal(ErrorObj.ErrorCode.Failure, err.Code);
             Assert.Equal("Wrong password", err.Message);
             Assert.Equal("", user.email);
         }
 
-        [Theory]
-        [InlineData("{status:'success', multiFactorForced:true, challenge_token:'tok1'}")]
-        [InlineData("{status:'success', multiFactorForced:{challenge_token:'tok1'}}")]
-        public void ForcedSecondFactorAsksForTheCode(string reply)
+        [Fact]
+        public void ForcedSecondFactorAsksForTheCode()
         {
             var user = new User();
             var err = new ErrorObj();
 
-            user.ParseLoginResponse(err, JObject.Parse(reply));
+            user.ParseLoginResponse(err, JObject.Parse("{status:'success', multiFactorForced:true, challenge_token:'tok1'}"));
 
             Assert.Equal(ErrorObj.ErrorCode.Failure, err.Code);
             Assert.True(user.IsMultiFactorForced);
