@@ -226,6 +226,10 @@ namespace ElroNex
 
             this.DataContext = this;
             SearchRecordsTextBox.Focus();
+            // Shows the saved state; Main_Loaded starts the download, so Checked is not raised.
+            OfflineSwitch.Checked -= OfflineSwitch_Checked;
+            OfflineSwitch.IsChecked = Properties.Settings.Default.IsOfflineEnabled;
+            OfflineSwitch.Checked += OfflineSwitch_Checked;
 
             // This window receives critical auth errors from the service layer;
             // OnCriticalAuthError relaunches the executable and shuts this instance down.
@@ -446,8 +450,7 @@ namespace ElroNex
         }
 
         /// <summary>
-        /// Sorting writes its result back through this. eTeamRecords has no case, so nothing is
-        /// stored for it.
+        /// Sorting writes its result back through this; a team's list goes to the selected team.
         /// </summary>
         public void SetDataSourceForSelectedType(ObservableCollection<Record> source)
         {
@@ -466,14 +469,17 @@ namespace ElroNex
                 case EnumSelectedList.eFavoriteRecords:
                     User.Instance.FavoriteRecords = source;
                     break;
+                case EnumSelectedList.eTeamRecords when TeamsListBox.SelectedItem is Team:
+                    ((Team)TeamsListBox.SelectedItem).Records = source;
+                    break;
                     
 
             }
         }
 
         /// <summary>
-        /// eTeamRecords falls to default and gets a new empty collection that belongs to no list,
-        /// so anything added to it is not kept.
+        /// A team's list is the selected team's records. With no list (or no team) selected, a new
+        /// empty collection that belongs to no list is given, so anything added to it is not kept.
         /// </summary>
         public ObservableCollection<Record> GetDataSourceForSelectedType()
         {
@@ -491,6 +497,9 @@ namespace ElroNex
 
                 case EnumSelectedList.eFavoriteRecords:
                     return User.Instance.FavoriteRecords;
+
+                case EnumSelectedList.eTeamRecords when TeamsListBox.SelectedItem is Team:
+                    return ((Team)TeamsListBox.SelectedItem).Records;
 
                 default:
                     return new ObservableCollection<Record>();
@@ -720,6 +729,7 @@ namespace ElroNex
             if (jsonObject != null)
             {
                 User.Instance.ParseOrgDetails(jsonObject);
+                User.Instance.OrgDetailsJson = jsonObject;
                 if (Properties.Settings.Default.IsOfflineEnabled && App.IsInternetConnected && !App.IsDownloadingOfflineData)
                     OfflineDataManager.UpdateOrgDetails(jsonObject);
                 
@@ -1064,7 +1074,7 @@ namespace ElroNex
 
         /// <summary>
         /// Items 1 and 2 are "Change available teams" and "Change editors" in XAML order, so
-        /// reordering the menu changes what is hidden. Offline, the method returns before hiding
+        /// reordering the menu changes what is shown. Offline, the method returns before showing
         /// them.
         /// </summary>
         private void RecordsListActions_Opened(object sender, RoutedEventArgs e)
@@ -1075,8 +1085,8 @@ namespace ElroNex
                 return;
             }
 
-            ((MenuItem)RecordsListActions.Items[1]).Visibility = Visibility.Collapsed;
-            ((MenuItem)RecordsListActions.Items[2]).Visibility = Visibility.Collapsed;
+            ((MenuItem)RecordsListActions.Items[1]).Visibility = Visibility.Visible;
+            ((MenuItem)RecordsListActions.Items[2]).Visibility = Visibility.Visible;
         }
 
         /// <summary>
@@ -1532,13 +1542,18 @@ namespace ElroNex
             var CurrentRecord = (Record)btn.Tag;
             Mouse.OverrideCursor = Cursors.Wait;
             // IsChecked has already flipped by the time Click runs, so it is the requested state.
-            // On failure it is flipped back. First needs the record to be in AllRecords.
+            // On failure it is flipped back.
             var jsonObject = await TeamsServiceAPI.MakeFavorite(CurrentRecord.Id, btn.IsChecked.Value);
             Mouse.OverrideCursor = null;
             if (jsonObject != null && jsonObject.HasValues)
             {
-                var record = User.Instance.AllRecords.First(x => x.Id == CurrentRecord.Id);
+                var record = CurrentRecord;
                 record.IsFavorite = btn.IsChecked.Value;
+                // The lists share AllRecords' instances; a team's list and the details pane hold
+                // their own, so each copy on screen takes the new state.
+                var copies = User.Instance.AllRecords.Concat(GetDataSourceForSelectedType()).Append(RecordDetailsCtrl.CurrentRecord);
+                foreach (var copy in copies.Where(x => x != null && x.Id == record.Id).ToList())
+                    copy.IsFavorite = record.IsFavorite;
                 // The favourites count binding is refreshed by hand after IsFavorite changes.
                 BindingOperations.GetBindingExpressionBase(FavoritesRecordCountText, TextBlock.TextProperty).UpdateTarget();
                 FavoritesRecordCountText.UpdateLayout();

@@ -54,11 +54,13 @@ namespace ElroNex
                             }
                         }
                     }
-                    // Login data, templates and folders come from the in-memory user, not from
-                    // this response, so they must already be loaded.
+                    // Login data, templates, folders, teams and organization details come from the
+                    // in-memory user, not from this response, so they must already be loaded.
                     Database.OfflineDatabase.Instance.SaveLoginData(DataObjects.User.Instance.LoginJSON.ToString());
                     Database.OfflineDatabase.Instance.SaveTemplates(DataObjects.User.Instance.TemplatesJson.ToString());
                     Database.OfflineDatabase.Instance.SaveFolders(DataObjects.User.Instance.FoldersJson.ToString());
+                    Database.OfflineDatabase.Instance.SaveOrgTeams(DataObjects.User.Instance.MyTeamsJson.ToString());
+                    Database.OfflineDatabase.Instance.SaveOrgDetails(DataObjects.User.Instance.OrgDetailsJson.ToString());
 
                     Database.OfflineDatabase.Instance.EndTransaction();
                     Database.OfflineDatabase.Instance.Close();

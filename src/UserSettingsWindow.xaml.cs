@@ -21,6 +21,8 @@ namespace ElroNex
             this.InitializeComponent();
 
             OfflineCheckbox.IsChecked = Properties.Settings.Default.IsOfflineEnabled;
+            NameTextBox.Text = User.Instance.name;
+            EmailTextBox.Text = User.Instance.email;
 
             IsWindowInitialized = true;
         }

@@ -86,6 +86,7 @@ namespace ElroNex.DataObjects
         public JObject TemplatesJson { get; set; }
         public JObject FoldersJson { get; set; }
         public JObject MyTeamsJson { get; set; }
+        public JObject OrgDetailsJson { get; set; }
 
         public User ()
         {
@@ -94,9 +95,11 @@ namespace ElroNex.DataObjects
             Password = "";
             GoogleIdToken = "";
             LoginJSON = new JObject ();
-            TemplatesJson = new JObject ();
+            // The template list shape that ParseRecordTypes reads.
+            TemplatesJson = new JObject (new JProperty ("response", new JArray ()));
             FoldersJson = new JObject ();
             MyTeamsJson = new JObject ();
+            OrgDetailsJson = new JObject ();
         }
 
         /// <summary>

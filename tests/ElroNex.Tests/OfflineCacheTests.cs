@@ -130,6 +130,29 @@ namespace ElroNex.Tests
         }
 
         [Fact]
+        public void TeamsAndOrganizationDetailsReadBackAsLastStored()
+        {
+            JObject teams = User.Instance.MyTeamsJson;
+            OfflineDataManager.ClearData();
+            try
+            {
+                foreach (string name in new[] { "old", "new" })
+                {
+                    User.Instance.MyTeamsJson = JObject.Parse("{teams:[{id:1, name:'" + name + "'}]}");
+                    OfflineDataManager.UpdateTeams(User.Instance.MyTeamsJson);
+                    OfflineDataManager.UpdateOrgDetails(JObject.Parse("{organization:{id:5, name:'" + name + "'}}"));
+                }
+
+                Assert.Equal("new", (string)JObject.Parse(OfflineDataManager.GetTeams())["teams"][0]["name"]);
+                Assert.Equal("new", (string)JObject.Parse(OfflineDataManager.GetOrganizationDetails())["organization"]["name"]);
+            }
+            finally
+            {
+                User.Instance.MyTeamsJson = teams;
+            }
+        }
+
+        [Fact]
         public async Task DeleteCacheRemovesTheFile()
         {
             Seed();
