@@ -1428,6 +1428,8 @@ namespace ElroNex
             this.RecordDetailsCtrl.CurrentRecord = new Record().Copy(record);
             MainView.Visibility = Visibility.Visible;
             EditView.Visibility = Visibility.Hidden;
+            // The refetched list holds new instances, so the saved record is found by Id.
+            record = GetDataSourceForSelectedType().FirstOrDefault(r => r.Id == record.Id) ?? record;
             var recIndex = GetDataSourceForSelectedType().IndexOf(record);
             RecordsListBox.SelectedIndex = recIndex;
             RecordsListBox.SelectedItem = record;
@@ -1464,10 +1466,12 @@ namespace ElroNex
 
         /// <summary>
         /// The record is removed from AllRecords, from the list on screen and from the offline
-        /// store. The bound counts are then read again.
+        /// store. The count properties are then raised so the bound counts update.
         /// </summary>
         public void OnDeleteRecordSuccess(Record record)
         {
+            // The lists hold their own instances, so the record is found by Id.
+            record = GetDataSourceForSelectedType().FirstOrDefault(r => r.Id == record.Id) ?? record;
             switch (this.SelectedRecordsList)
             {
                 case EnumSelectedList.eUserRecords:
@@ -1485,6 +1489,7 @@ namespace ElroNex
 
                 case EnumSelectedList.eSharedRecords:
                     User.Instance.AllRecords.Remove(record);
+                    User.Instance.SharedRecords.Remove(record);
                     OfflineDataManager.DeleteRecord(record.Id);
                     RefreshRecordsListView(User.Instance.SharedRecords);
                     break;
@@ -1492,6 +1497,7 @@ namespace ElroNex
                 case EnumSelectedList.eFavoriteRecords:
 
                     User.Instance.AllRecords.Remove(record);
+                    User.Instance.FavoriteRecords.Remove(record);
                     OfflineDataManager.DeleteRecord(record.Id);
                     RefreshRecordsListView(User.Instance.FavoriteRecords);
                     break;
@@ -1504,8 +1510,10 @@ namespace ElroNex
                     RefreshRecordsListView(team.Records);
                     break;
             }
-            BindingOperations.GetBindingExpressionBase(PersonalRecordsCount, TextBlock.TextProperty).UpdateTarget();
-            BindingOperations.GetBindingExpressionBase(FavoritesRecordCountText, TextBlock.TextProperty).UpdateTarget();
+            this.OnPropertyChanged("FavoriteRecordsCount");
+            this.OnPropertyChanged("MyRecordsCount");
+            this.OnPropertyChanged("SharedRecordsCount");
+            this.OnPropertyChanged("AllRecordsCount");
             
         }
 
@@ -1830,6 +1838,8 @@ namespace ElroNex
                 User.Instance.MyFolders = (ObservableCollection<Folder>)info;
                 RecordDetailsCtrl.AllFolders.Clear();
                 RecordDetailsCtrl.addExistingFolders();
+                RecordDetailsCtrlEdit.AllFolders.Clear();
+                RecordDetailsCtrlEdit.addExistingFolders();
             }
 
         }
@@ -1844,6 +1854,7 @@ namespace ElroNex
             {
                 User.Instance.MyFolders.Remove(aFolder);
                 RecordDetailsCtrl.AllFolders.Remove(aFolder);
+                RecordDetailsCtrlEdit.AllFolders.Remove(aFolder);
             }
             else
             {

@@ -73,6 +73,14 @@ namespace ElroNex.Custom
             get { return _currentRecord; }
             set
             {
+                // The share lists' selections belong to the old record. They are cleared with the
+                // handlers detached, as in UsersListPopup_Opened, so nothing is sent for the new one.
+                ShareMembers.SelectionChanged -= ShareMembers_SelectionChanged;
+                ShareTeams.SelectionChanged -= ShareTeams_SelectionChanged;
+                ShareMembers.SelectedItems.Clear();
+                ShareTeams.SelectedItems.Clear();
+                ShareMembers.SelectionChanged += ShareMembers_SelectionChanged;
+                ShareTeams.SelectionChanged += ShareTeams_SelectionChanged;
                 _currentRecord = value;
                 OnPropertyChanged("CurrentRecord");
                 // Every newly assigned record resyncs the folder list and selects its folder.
@@ -257,7 +265,7 @@ namespace ElroNex.Custom
             DueDatePopup.IsOpen = false;
             if (DueDateCalendar.SelectedDate != null)
             {
-                CurrentRecord.RemindDate = string.Format("{0:yyyy-MM-dd hh:mm:ss}", DueDateCalendar.SelectedDate);
+                CurrentRecord.RemindDate = string.Format("{0:yyyy-MM-dd HH:mm:ss}", DueDateCalendar.SelectedDate);
             }
         }
 
@@ -861,8 +869,10 @@ namespace ElroNex.Custom
                 {
                     RecordProgressContainer.Visibility = Visibility.Visible;
 
-                    int recordType = 0;
-                    if (TypesCombo.SelectedItem != null)
+                    // A duplicate keeps its source's type; the type combo is shown only for a new
+                    // record.
+                    int recordType = CurrentRecord.TypeId;
+                    if (TypeComboGrid.Visibility == Visibility.Visible && TypesCombo.SelectedItem != null)
                     {
                         recordType = (TypesCombo.SelectedItem as RecordType).Id;
                     }
@@ -952,6 +962,7 @@ namespace ElroNex.Custom
                     // fields are dropped on the server.
                     if (OriginalRecord.Description != CurrentRecord.Description
                         || OriginalRecord.Note != CurrentRecord.Note
+                        || OriginalRecord.RemindDate != CurrentRecord.RemindDate
                         || OriginalRecord.IsFavorite != CurrentRecord.IsFavorite
                         || HasFieldsChanged()
                         || CurrentRecord.Tags.Count > OriginalRecord.Tags.Count
@@ -1732,7 +1743,7 @@ namespace ElroNex.Custom
                 IconFinderIconsList = await JSONParser.ParseIconUri(JMessage);
                 try
                 {
-                    getrecordinitials(LastDescription);
+                    PlaceHolderTBlock.Text = getrecordinitials(LastDescription);
                 }
                 catch (Exception ex)
                 { 
