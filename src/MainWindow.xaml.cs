@@ -1221,7 +1221,7 @@ namespace ElroNex
                         {
                             try
                             {
-                                var creatorpic = (string)(array[0] as JObject).Properties().ElementAt(0).Value;
+                                var creatorpic = (string)(array[0] as JObject).Properties().ElementAt(0);
                                 notification.CreatorPic = new BitmapImage(new Uri(creatorpic));
                             }
                             catch (Exception)

@@ -304,7 +304,7 @@ namespace ElroNex.DataObjects
                             {
                                 // Takes the first property of the first image object and casts it
                                 // to string for the picture path.
-                                string picPath = (string)(imageJArray[0] as JObject).Properties().ElementAt(0).Value;
+                                string picPath = (string)(imageJArray[0] as JObject).Properties().ElementAt(0);
                                 memberInfo.ProfilePic = new BitmapImage (new Uri (picPath));
                             }
                         }
@@ -563,7 +563,7 @@ namespace ElroNex.DataObjects
                             var imageJArray = JArray.Parse (jsonMember["image"].ToString ());
                             if (imageJArray != null)
                             {
-                                string picPath = (string)(imageJArray[0] as JObject).Properties().ElementAt(0).Value;
+                                string picPath = (string)(imageJArray[0] as JObject).Properties().ElementAt(0);
                                 memberInfo.ProfilePic = new BitmapImage (new Uri (picPath));
                             }
                         }

@@ -1,8 +1,6 @@
 // Stand-in for the Google Analytics v3 client (not served here): only the service object that the
 // program builds and whose HttpClient it posts with, on the served Google.Apis BaseClientService.
 using System.Collections.Generic;
-using Google.Apis.Discovery;
-using Google.Apis.Requests;
 using Google.Apis.Services;
 
 namespace Google.Apis.Analytics.v3

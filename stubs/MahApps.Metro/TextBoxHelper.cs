@@ -164,18 +164,7 @@ namespace MahApps.Metro.Controls
                 double left = border.Left + padding.Left + TextInset;
                 double top = border.Top + padding.Top;
                 double width = finalSize.Width - left - border.Right - padding.Right - TextInset;
-                double height = finalSize.Height - top - border.Bottom - padding.Bottom;
-                double hintHeight = hint.DesiredSize.Height;
-                double y = top;
-                if (box.VerticalContentAlignment == VerticalAlignment.Center)
-                {
-                    y = top + (height - hintHeight) / 2;
-                }
-                else if (box.VerticalContentAlignment == VerticalAlignment.Bottom)
-                {
-                    y = top + height - hintHeight;
-                }
-                hint.Arrange(new Rect(left, y, width > 0 ? width : 0, hintHeight));
+                hint.Arrange(new Rect(left, top, width > 0 ? width : 0, hint.DesiredSize.Height));
                 return finalSize;
             }
         }

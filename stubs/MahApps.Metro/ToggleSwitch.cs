@@ -17,7 +17,7 @@ namespace MahApps.Metro.Controls
     {
         static ToggleSwitch()
         {
-            // Same track as ToggleSwitchButton, followed by "On" or "Off".
+            // A ToggleSwitchButton track followed by "On" or "Off".
             DefaultStyleKeyProperty.OverrideMetadata(typeof(ToggleSwitch), new FrameworkPropertyMetadata(typeof(ToggleSwitch)));
         }
     }

@@ -17,7 +17,7 @@ namespace MahApps.Metro.Controls
             {
                 DependencyObject child = VisualTreeHelper.GetChild(parent, i);
                 T typed = child as T;
-                if (typed != null && (string.IsNullOrEmpty(childName) || (child as FrameworkElement)?.Name == childName))
+                if (typed != null && (child as FrameworkElement)?.Name == childName)
                 {
                     return typed;
                 }

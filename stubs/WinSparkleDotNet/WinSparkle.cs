@@ -9,7 +9,6 @@ namespace WinSparkleDotNet
         public string AppName { get; private set; }
         public string AppVersion { get; private set; }
         public bool AutomaticCheckForUpdates { get; set; }
-        public bool IsInitialized { get; private set; }
 
         public void SetAppCastUrl(string url)
         {
@@ -25,7 +24,6 @@ namespace WinSparkleDotNet
 
         public void Init()
         {
-            IsInitialized = true;
         }
 
         public void CheckUpdateWithoutUi()

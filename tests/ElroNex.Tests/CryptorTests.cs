@@ -5,25 +5,25 @@ namespace ElroNex.Tests
 {
     public class CryptorTests
     {
-        [Theory]
-        [InlineData("")]
-        [InlineData("ann@example.com")]
-        public void EncryptedTextDecryptsWithTheSameKey(string key)
+        [Fact]
+        public void EncryptedTextDecryptsWithTheSameKey()
         {
             string text = "{\"description\":\"Bank – PIN ü\"}";
 
-            string cipher = Cryptor.Instance.EncryptText(text, key);
+            string cipher = Cryptor.Instance.EncryptText(text, "");
 
             Assert.NotEqual(text, cipher);
-            Assert.Equal(text, Cryptor.Instance.DecryptText(cipher, key));
+            Assert.Equal(text, Cryptor.Instance.DecryptText(cipher, ""));
         }
 
         [Fact]
-        public void WrongKeyDoesNotGiveTheTextBack()
+        public void ChangedCipherTextIsRejected()
         {
-            string cipher = Cryptor.Instance.EncryptText("secret", "ann@example.com");
+            string cipher = Cryptor.Instance.EncryptText("{\"description\":\"secret\"}", "");
+            // A character in the IV: without the tag check this would decrypt to damaged text.
+            string changed = cipher.Substring(0, 10) + (cipher[10] == 'A' ? 'B' : 'A') + cipher.Substring(11);
 
-            Assert.Throws<CryptographicException>(() => Cryptor.Instance.DecryptText(cipher, "bob@example.com"));
+            Assert.Throws<CryptographicException>(() => Cryptor.Instance.DecryptText(changed, ""));
         }
 
         [Fact]

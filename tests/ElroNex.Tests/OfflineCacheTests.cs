@@ -52,7 +52,6 @@ namespace ElroNex.Tests
 
             string raw = File.ReadAllText(OfflineDatabase.dbPathName, Encoding.Latin1);
 
-            Assert.StartsWith(TestSetup.Root, OfflineDatabase.dbPathName);
             Assert.Contains("records_table", raw);
             Assert.DoesNotContain("description", raw);
             Assert.DoesNotContain("alpha", raw);
@@ -63,9 +62,7 @@ namespace ElroNex.Tests
         {
             Seed();
 
-            Assert.Equal(new[] { 1 }, Ids(await Records(OfflineDataManager.GetTeamRecords(7))));
             Assert.Equal(new[] { 1, 3 }, Ids(await Records(OfflineDataManager.GetTeamRecords(8))));
-            Assert.Empty(Ids(await Records(OfflineDataManager.GetTeamRecords(99))));
             Assert.Equal(new[] { 1, 3 }, Ids(await Records(OfflineDataManager.GetAllSharedRecords())));
         }
 

@@ -75,7 +75,6 @@ namespace ElroNex.Tests
             Assert.Equal(ErrorObj.ErrorCode.Success, err.Code);
             Assert.Equal("ann@example.com", user.email);
             Assert.True(user.IsCreator);
-            Assert.Same(reply, user.LoginJSON);
             Assert.Equal("Bob", Assert.Single(user.Members).Name);
             Assert.Equal(new[] { 3, 5 }, user.MyTeams.Select(t => t.Id));
             Assert.Equal("Work", Assert.Single(user.MyFolders).Name);

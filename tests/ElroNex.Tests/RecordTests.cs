@@ -39,6 +39,7 @@ namespace ElroNex.Tests
             source.Members.Add(new EditorMember { Id = 6, Name = "Bob" });
 
             Record copy = new Record().Copy(source);
+            Assert.True(copy.Teams[0].IsEditor);
             copy.Fields[0].Value = "changed";
             copy.Tags.Clear();
             copy.Teams[0].IsEditor = false;

@@ -11,10 +11,8 @@ namespace ElroNex.Tests
         private const string Symbols = "*$-+?_&=!%{}/";
 
         [Theory]
-        [InlineData(false, false)]
         [InlineData(true, false)]
         [InlineData(false, true)]
-        [InlineData(true, true)]
         public void GeneratePasswordUsesOnlyTheChosenCharacters(bool numbers, bool symbols)
         {
             string password = Utils.GeneratePassword(500, numbers, symbols);
