@@ -48,12 +48,7 @@ namespace ElroNex
             Progress.IsActive = false;
             ProgressContainer.Visibility = Visibility.Collapsed;
 
-            if (response == null)
-            {
-                App.ShowMessage("Failed to sign up. Please try again.", true);
-                return;
-            }
-            if (response["status"] == null || response["status"].ToString() != "success")
+            if (response == null || response["status"] == null || response["status"].ToString() != "success")
             {
                 App.ShowMessage(User.GetMessage(response, "Failed to sign up. Please try again."), true);
                 return;

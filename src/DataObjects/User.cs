@@ -161,18 +161,7 @@ namespace ElroNex.DataObjects
             var jsonFolders = result["folders"] as JArray;
             if (jsonFolders != null)
             {
-                ObservableCollection<Folder> folders = new ObservableCollection<Folder> ();
-                foreach (JObject jsonFolder in GetObjects (jsonFolders))
-                {
-                    folders.Add (new Folder
-                    {
-                        Id = ReadInt (jsonFolder["id"]),
-                        Name = ReadString (jsonFolder["name"]),
-                        UserId = ReadInt (jsonFolder["user_id"]),
-                        Description = ReadString (jsonFolder["description"])
-                    });
-                }
-                MyFolders = folders;
+                MyFolders = ParseFolders (jsonFolders);
                 FoldersJson = new JObject (new JProperty ("folders", jsonFolders.DeepClone ()));
             }
 
@@ -247,6 +236,25 @@ namespace ElroNex.DataObjects
                 }
                 catch (Exception ex) { Log.Instance.WriteLine ("ParseOrgDetails - " + ex.Message); }
             }
+        }
+
+        /// <summary>
+        /// Each folder has id and name, and may have user_id and description.
+        /// </summary>
+        internal static ObservableCollection<Folder> ParseFolders (JArray jsonFolders)
+        {
+            ObservableCollection<Folder> folders = new ObservableCollection<Folder> ();
+            foreach (JObject jsonFolder in GetObjects (jsonFolders))
+            {
+                folders.Add (new Folder
+                {
+                    Id = ReadInt (jsonFolder["id"]),
+                    Name = ReadString (jsonFolder["name"]) ?? "",
+                    UserId = ReadInt (jsonFolder["user_id"]),
+                    Description = ReadString (jsonFolder["description"])
+                });
+            }
+            return folders;
         }
 
         /// <summary>

@@ -181,27 +181,12 @@ namespace ElroNex
         }
 
         /// <summary>
-        /// The folder list is the "response" array (or "folders"); each entry has id and name, and
-        /// may have user_id and description.
+        /// The folder list is the "response" array (or "folders").
         /// </summary>
         private static ObservableCollection<Folder> ParseFolders(JObject reply)
         {
-            ObservableCollection<Folder> folders = new ObservableCollection<Folder>();
             JArray jsonFolders = (reply["response"] as JArray) ?? (reply["folders"] as JArray);
-            if (jsonFolders == null)
-                return folders;
-
-            foreach (JObject jsonFolder in jsonFolders.OfType<JObject>())
-            {
-                folders.Add(new Folder
-                {
-                    Id = User.ReadInt(jsonFolder["id"]),
-                    Name = User.ReadString(jsonFolder["name"]) ?? "",
-                    UserId = User.ReadInt(jsonFolder["user_id"]),
-                    Description = User.ReadString(jsonFolder["description"])
-                });
-            }
-            return folders;
+            return jsonFolders == null ? new ObservableCollection<Folder>() : User.ParseFolders(jsonFolders);
         }
 
         public async Task<ErrorObj> AddFolder(string folderName)

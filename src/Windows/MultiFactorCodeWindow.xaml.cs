@@ -46,12 +46,7 @@ namespace ElroNex.Windows
             Progress.IsActive = false;
             ProgressContainer.Visibility = Visibility.Collapsed;
 
-            if (response == null)
-            {
-                App.ShowMessage("Failed to verify code. Please try again.", true);
-                return;
-            }
-            if (response["status"] != null && response["status"].ToString() == "error")
+            if (response == null || (response["status"] != null && response["status"].ToString() == "error"))
             {
                 App.ShowMessage(User.GetMessage(response, "Failed to verify code. Please try again."), true);
                 return;
