@@ -162,8 +162,8 @@ namespace ElroNex.ViewModels
         }
 
         /// <summary>
-        /// Logs in to the service with the Google identity, then handles an expired trial, one
-        /// token-refresh retry, and the multi-factor prompt.
+        /// Logs in to the service with the Google identity, then handles an expired trial (on the
+        /// first reply and on a retried one), one token-refresh retry, and the multi-factor prompt.
         /// </summary>
         internal async Task CallElroNexAPIForGoogleLogin(MetroWindow aClass)
         {
@@ -185,16 +185,17 @@ namespace ElroNex.ViewModels
                 return;
             }
 
+            CheckTrialEnded(aClass, result, _currentDateTime);
+
             // Any error other than a forced multi-factor request is retried once with refreshed
-            // Google tokens.
+            // Google tokens; the retried reply gets the same trial check.
             if (result["status"].ToString() == "error" && result["multiFactorForced"] == null)
             {
                 await RefreshToken();
 
                 result = await TeamsServiceAPI.LoginWithGoogle(User.Instance.GoogleAuthCode, UserName, Email, GoogleUserId, User.Instance.GoogleIdToken);
+                CheckTrialEnded(aClass, result, _currentDateTime);
             }
-
-            CheckTrialEnded(aClass, result, _currentDateTime);
 
             // "0" is stored when the response has no oauth_upgrade field.
             User.Instance.oauthCode = result["oauth_upgrade"] != null ? result["oauth_upgrade"].ToString() : "0";
