@@ -723,7 +723,10 @@ namespace ElroNex
         {
             JObject jsonObject = null;
             if (Properties.Settings.Default.IsOfflineEnabled && !App.IsInternetConnected)
-                jsonObject = JObject.Parse(OfflineDataManager.GetOrganizationDetails());
+            {
+                string details = OfflineDataManager.GetOrganizationDetails();
+                jsonObject = details != null ? JObject.Parse(details) : null;
+            }
             else
                 jsonObject = await TeamsServiceAPI.GetOrganizationDetails();
             if (jsonObject != null)

@@ -172,9 +172,9 @@ namespace ElroNex
 
         /// <summary>
         /// Groups records as {"#": [...], "A": [...], ...}. Descriptions starting with anything
-        /// other than A to Z, after uppercasing, go under "#". Letter keys follow alphabetical
-        /// order, "#" comes first, and letters with no records are left out. An empty or missing
-        /// description throws.
+        /// other than A to Z, after uppercasing, go under "#", and so do records with an empty or
+        /// missing description. Letter keys follow alphabetical order, "#" comes first, and
+        /// letters with no records are left out.
         /// </summary>
         private static JObject GetGroupedRecords(List<string> Records)
         {
@@ -187,7 +187,8 @@ namespace ElroNex
             foreach (string record in Records)
             {
                 JObject JRecord = JObject.Parse(Cryptor.Instance.DecryptText(record, ""));
-                char firstLetter = Char.ToUpper(JRecord["description"].ToString()[0]);
+                string description = JRecord["description"]?.ToString();
+                char firstLetter = String.IsNullOrEmpty(description) ? '#' : Char.ToUpper(description[0]);
                 bool isHavingFirstLetter = false;
 
                 if (firstLetter < 'A' || firstLetter > 'Z')
@@ -242,12 +243,14 @@ namespace ElroNex
         }
 
         /// <summary>
-        /// Offline results never grant permission. The stored row is parsed as plain JSON, without
-        /// decryption, and isOrgRecord is ignored.
+        /// Offline results never grant permission, and isOrgRecord is ignored. A record that is not
+        /// cached gives null.
         /// </summary>
         internal static JObject GetRecord(int recordId, bool isOrgRecord)
         {
             string jsonRecRow = Database.OfflineDatabase.Instance.GetRecordWithId(recordId);
+            if (jsonRecRow == null)
+                return null;
             JObject JResult = new JObject();
 
             JObject JRecord = JObject.Parse(jsonRecRow);

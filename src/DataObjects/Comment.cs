@@ -68,7 +68,7 @@ namespace ElroNex.DataObjects
                     _comment.Text = (string)comment["comment"];
                     _comment.ParentCommentId = (int)comment["parent_id"];
                     _comment.CommentedTime = (string)comment["created_at"];
-                    string userImageJson = comment["user_image"].ToString();
+                    string userImageJson = comment["user_image"]?.ToString();
                     if (userImageJson != null)
                     {
                         try

@@ -174,9 +174,7 @@ namespace ElroNex.DataObjects
                 parsedRecord.Icon = new BitmapImage (new Uri ("pack://application:,,,/ElroNex;component/Resources/images/elronex_logo.png"));
                 parsedRecord.StrIconUri = GetIconURI (recordResponse["image"].Type == JTokenType.Null ? null : recordResponse["image"].ToString (), parsedRecord.OrgId, bIsCDNIcon);
                 parsedRecord.TypeId = (recordResponse["type_id"] != null && recordResponse["type_id"].ToString ().Length > 0) ? Convert.ToInt32 (recordResponse["type_id"].ToString ()) : 1;
-                // An id of type Integer has no child values, so HasValues is false and 0 is used
-                // even for a real number.
-                parsedRecord.LastModifierId = Convert.ToInt32 (recordResponse["last_modifier_id"].HasValues ? recordResponse["last_modifier_id"] : 0);
+                parsedRecord.LastModifierId = Convert.ToInt32 (recordResponse["last_modifier_id"].Type != JTokenType.Null ? recordResponse["last_modifier_id"] : 0);
                 parsedRecord.Description = (string)recordResponse["description"];
                 parsedRecord.Note = (string)recordResponse["note"];
                 parsedRecord.ViewCount = Convert.ToInt32 (recordResponse["view_count"]);

@@ -66,16 +66,15 @@ namespace ElroNex.Database
 
             try
             {
-                SQLiteCommand cmd;
-
-                using (this.SqliteConn.CreateCommand())
+                using (SQLiteCommand cmd = new SQLiteCommand(query))
                 {
-                    cmd = new SQLiteCommand(query);
                     cmd.Connection = this.SqliteConn;
-                    SQLiteDataReader rdr = cmd.ExecuteReader();
-                    while (rdr.Read())
+                    using (SQLiteDataReader rdr = cmd.ExecuteReader())
                     {
-                        returnStrings.Add((string)rdr[0]);
+                        while (rdr.Read())
+                        {
+                            returnStrings.Add((string)rdr[0]);
+                        }
                     }
                 }
             }
@@ -85,8 +84,7 @@ namespace ElroNex.Database
                 Log.Instance.WriteLine(ex.Message);
                 Log.Instance.WriteLine(ex.StackTrace);
             }
-            // On failure the list may be empty; getters that index [0] without a count check will
-            // throw then.
+            // On failure the list may be empty; the getters return null then.
             return returnStrings;
         }
 
@@ -189,9 +187,12 @@ namespace ElroNex.Database
         {
             this.Open();
             List<string> queryResult = ExecuteQuery(SQLiteConstants.Query_SelectOrgDetailsTable);
-            // Throws when the table is empty, unlike the folder and template getters which return
-            // null.
-            return Cryptor.Instance.DecryptText(queryResult[0], "");
+            if (queryResult.Count > 0)
+            {
+                return Cryptor.Instance.DecryptText(queryResult[0], "");
+            }
+            else
+                return null;
         }
 
         internal void SaveOrgTeams(string jObject)
@@ -206,7 +207,12 @@ namespace ElroNex.Database
         {
             this.Open();
             List<string> queryResult = ExecuteQuery(SQLiteConstants.Query_SelectOrgTeamsTable);
-            return Cryptor.Instance.DecryptText(queryResult[0], "");
+            if (queryResult.Count > 0)
+            {
+                return Cryptor.Instance.DecryptText(queryResult[0], "");
+            }
+            else
+                return null;
         }
 
         internal void SaveLoginData(string loginData)
@@ -244,8 +250,8 @@ namespace ElroNex.Database
         }
 
         /// <summary>
-        /// The underlying query filters on a team_id column that records_table does not define, so
-        /// it fails and is logged, returning an empty list.
+        /// The underlying query takes a team id, which is not formatted in here, so it fails and is
+        /// logged, returning an empty list.
         /// </summary>
         internal List<string> GetAllUserRecords()
         {
@@ -309,14 +315,19 @@ namespace ElroNex.Database
         }
 
         /// <summary>
-        /// Throws if no row has this id, because index 0 is read without a check.
+        /// Returns null if no row has this id.
         /// </summary>
         internal string GetRecordWithId(int recordId)
         {
             this.Open();
             string query = string.Format(SQLiteConstants.Query_SelectRecordsTable_WithId, recordId);
             List<string> queryResult = ExecuteQuery(query);
-            return Cryptor.Instance.DecryptText(queryResult[0], "");
+            if (queryResult.Count > 0)
+            {
+                return Cryptor.Instance.DecryptText(queryResult[0], "");
+            }
+            else
+                return null;
         }
 
         internal List<string> GetAllRecordsInTeam(int teamId)

@@ -71,9 +71,9 @@ namespace ElroNex.Database
         public static readonly string Query_SelectAllFoldersTable = "select folders_json from folders_table;";
 
         /// <summary>
-        /// Refers to team_id, which exists only in the mapping table.
+        /// team_id exists only in the mapping table, so the records are found through it.
         /// </summary>
-        public static readonly string Query_SelectAllUsersRecordsTable = "select record_json from records_table where team_id={0};";
+        public static readonly string Query_SelectAllUsersRecordsTable = "select record_json from records_table where id in (select record_id from record_team_mapping_table where team_id={0});";
         public static readonly string Query_SelectAllFavoriteRecordsTable = "select record_json from records_table where is_favorite = 1;";
         /// <summary>
         /// A record counts as shared when it has at least one team mapping.

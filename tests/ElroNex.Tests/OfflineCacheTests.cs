@@ -36,11 +36,12 @@ namespace ElroNex.Tests
         public async Task SavedRecordsReadBackGroupedByFirstLetter()
         {
             Seed();
+            OfflineDatabase.Instance.AddRecord(JObject.Parse("{id:5, description:'', is_favorite:0}"));
 
             JObject records = await Records(OfflineDataManager.GetAllRecords());
 
             Assert.Equal(new[] { "#", "A", "B" }, records.Properties().Select(p => p.Name));
-            Assert.Equal(3, (int)records["#"][0]["id"]);
+            Assert.Equal(new[] { 3, 5 }, records["#"].Select(r => (int)r["id"]));
             Assert.Equal("alpha", (string)records["A"][0]["description"]);
             Assert.Equal(new[] { 1, 4 }, records["B"].Select(r => (int)r["id"]));
         }
@@ -64,6 +65,17 @@ namespace ElroNex.Tests
 
             Assert.Equal(new[] { 1, 3 }, Ids(await Records(OfflineDataManager.GetTeamRecords(8))));
             Assert.Equal(new[] { 1, 3 }, Ids(await Records(OfflineDataManager.GetAllSharedRecords())));
+            Assert.Equal(2, OfflineDatabase.Instance.ExecuteQuery(string.Format(SQLiteConstants.Query_SelectAllUsersRecordsTable, 8)).Count);
+        }
+
+        [Fact]
+        public void MissingRowsReadBackAsNull()
+        {
+            OfflineDataManager.ClearData();
+
+            Assert.Null(OfflineDataManager.GetRecord(1, false));
+            Assert.Null(OfflineDataManager.GetTeams());
+            Assert.Null(OfflineDataManager.GetOrganizationDetails());
         }
 
         [Fact]
