@@ -197,7 +197,10 @@ namespace ElroNex.Custom
                     OriginalRecord = await GetRecord(OriginalRecord.Id, OriginalRecord.OrgId > 0);
 
                     if (OriginalRecord == null)
+                    {
+                        RecordProgressContainer.Visibility = Visibility.Collapsed;
                         return;
+                    }
 
                     IsIconChangedByUser = false;
                     IsIconChangedByAPI = false;
@@ -495,7 +498,7 @@ namespace ElroNex.Custom
                 Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
                 this.IsEnabled = false;
                 // The control is disabled while the delete request runs. The host refreshes from
-                // the server before being told about the deletion.
+                // the server before being told about a deletion the server reports as done.
                 JObject response = await ElroNex.WebServiceAPI.TeamsServiceAPI.DeleteRecord(new List<int> { CurrentRecord.Id });
                 if (response != null)
                 {
@@ -504,7 +507,8 @@ namespace ElroNex.Custom
 
                     // Update view models
                     callbacks.OnRefreshFromServer();
-                    callbacks.OnDeleteRecordSuccess(CurrentRecord);
+                    if (response["status"].ToString() == "success")
+                        callbacks.OnDeleteRecordSuccess(CurrentRecord);
                 }
                 this.IsEnabled = true;
                 Mouse.OverrideCursor = null;
@@ -656,12 +660,15 @@ namespace ElroNex.Custom
             Mouse.OverrideCursor = Cursors.Wait;
             JObject response = await TeamsServiceAPI.AddNewComment(CurrentRecord.Id, 0, NewComment.Text, MentionedMembers, MentionedTeams);
             Mouse.OverrideCursor = null;
+            NewComment.IsEnabled = true;
             if (response != null && response["status"] != null && response["status"].ToString() == "success")
             {
-                // The server returns the full comment list, which replaces the one shown.
+                // The server returns the full comment list, which replaces the one shown. The
+                // mentions went with this comment, so the next one starts without them.
                 CurrentRecord.Comments.Parse(response["comments"].ToString());
                 NewComment.Text = "";
-                NewComment.IsEnabled = true;
+                MentionedMembers.Clear();
+                MentionedTeams.Clear();
                 CommentsScroll.ScrollToBottom();
 
                 App.SendAnalyticsEvent(Constants.EventCategory_Record, Constants.EventAction_Commented);
@@ -1017,9 +1024,10 @@ namespace ElroNex.Custom
                     App.SendAnalyticsEvent(Constants.EventCategory_Record, Constants.EventAction_Edited);
                 }
 
-                // The saved record is reloaded so the view shows server state. It is read as an
-                // organization record when any member or team is marked as editor.
-                CurrentRecord = await GetRecord(CurrentRecord.Id, CurrentRecord.Members.Where(x => x.IsEditor == true).Count() > 0|| CurrentRecord.Teams.Where(x => x.IsEditor == true).Count() > 0);
+                // The saved record is reloaded so the view shows server state; when the reload
+                // fails, the edited record stays. It is read as an organization record when any
+                // member or team is marked as editor.
+                CurrentRecord = await GetRecord(CurrentRecord.Id, CurrentRecord.Members.Where(x => x.IsEditor == true).Count() > 0|| CurrentRecord.Teams.Where(x => x.IsEditor == true).Count() > 0) ?? CurrentRecord;
 
                 if (CurrentRecord.Id != 0 & IsSaveSuccess)
                 {
@@ -1083,7 +1091,7 @@ namespace ElroNex.Custom
         /// <summary>
         /// A count difference or any queued deletion counts as a change. Otherwise each original
         /// field is matched to the current field with the same Id and compared on label, value and
-        /// mask.
+        /// mask; an original field with no match, as after picking a type, is a change.
         /// </summary>
         private bool HasFieldsChanged()
         {
@@ -1102,7 +1110,8 @@ namespace ElroNex.Custom
                 IEnumerable<RecordField> currentField = CurrentRecord.Fields.Where(x => x.Id == field.Id);
                 if (currentField != null)
                 {
-                    if (currentField.ElementAt(0).Label.CompareTo(field.Label) != 0 ||
+                    if (!currentField.Any() ||
+                        currentField.ElementAt(0).Label.CompareTo(field.Label) != 0 ||
                         currentField.ElementAt(0).Value.CompareTo(field.Value) != 0 ||
                         currentField.ElementAt(0).IsMask != field.IsMask)
                     {
@@ -1821,7 +1830,7 @@ namespace ElroNex.Custom
             var parentBrder = VisualTreeHelper.GetParent(VisualTreeHelper.GetParent(VisualTreeHelper.GetParent((Button)sender)));
             TextBox txtboxForValue = TreeHelper.FindChild<TextBox>(parentBrder, "Value");
             RecordField fieldValue = (RecordField)txtboxForValue.Tag;
-            Process.Start(GetCorrectURL(txtboxForValue.Text));
+            Process.Start(GetCorrectURL(txtboxForValue.Text == Constants.PasswordMaskStr ? fieldValue.Value : txtboxForValue.Text));
         }
 
         public string GetCorrectURL(String inputURL)
@@ -1845,10 +1854,14 @@ namespace ElroNex.Custom
             }
 
 
-            // The user's folders are added when the list does not already hold them plus the "(no
-            // folder)" entry. Example: 3 folders give 4 entries.
+            // The user's folders replace those after the "(no folder)" entry when the list does
+            // not already hold them plus that entry. Example: 3 folders give 4 entries.
             if (AllFolders.Count != User.Instance.MyFolders.Count + 1)
             {
+                while (AllFolders.Count > 1)
+                {
+                    AllFolders.RemoveAt(1);
+                }
                 foreach (Folder r in User.Instance.MyFolders)
                 {
                     AllFolders.Add(r);
@@ -1923,9 +1936,9 @@ namespace ElroNex.Custom
             if (CurrentRecord.FolderId != this.currentFolder.Id)
             {
                 IList<int> list = new int[] { CurrentRecord.Id };
-                // With the default "(no folder)" selection and a record already in a folder, the
-                // record's own folder is sent.
-                if (this.currentFolder.Id == 0 && CurrentRecord.FolderId > 0)
+                // With the default "(no folder)", not one picked from the list, and a record
+                // already in a folder, the record's own folder is sent.
+                if (this.currentFolder.Id == 0 && CurrentRecord.FolderId > 0 && !AllFolders.Contains(this.currentFolder))
                 {
                     currentFolder.Id = CurrentRecord.FolderId;
                 }
