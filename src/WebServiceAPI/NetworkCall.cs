@@ -20,8 +20,8 @@ namespace ElroNex.WebServiceAPI
         private WebClientPool WebClientPool = new WebClientPool();
 
         /// <summary>
-        /// Kept as only the part of the last Set-Cookie header that starts at pwdman_session; each
-        /// response that carries headers replaces it.
+        /// Kept as only the part of the last Set-Cookie header that starts at pwdman_session; a
+        /// response without such a header leaves it as it is.
         /// </summary>
         internal static string cookie = "";
         internal static string token = "";
@@ -79,9 +79,7 @@ namespace ElroNex.WebServiceAPI
                         if (client.ResponseHeaders != null)
                         {
                             string cook = client.ResponseHeaders.Get("Set-Cookie");
-                            // If the header is missing, Get returns null and this throws; that is
-                            // not a WebException, so it is not caught here.
-                            cookie = cook.Substring(cook.IndexOf("pwdman_session"));
+                            cookie = cook != null && cook.Contains("pwdman_session") ? cook.Substring(cook.IndexOf("pwdman_session")) : cookie;
                         }
                         return true;
                     }
@@ -99,6 +97,11 @@ namespace ElroNex.WebServiceAPI
                             App.ShowMessage(ex.Message + "\n" + ex.InnerException.Message, true);
                         });
                     }
+                }
+                catch (Exception ex) when (ex is JsonException || ex is NullReferenceException)
+                {
+                    // A body that is not JSON, or lacks the result or session_token field, is a
+                    // failed fetch.
                 }
             }
             return false;
@@ -166,7 +169,7 @@ namespace ElroNex.WebServiceAPI
                         if (client.ResponseHeaders != null)
                         {
                             string cook = client.ResponseHeaders.Get("Set-Cookie");
-                            cookie = cook.Substring(cook.IndexOf("pwdman_session"));
+                            cookie = cook != null && cook.Contains("pwdman_session") ? cook.Substring(cook.IndexOf("pwdman_session")) : cookie;
                         }
 
                         string res = UTF8Encoding.UTF8.GetString(response);
@@ -255,7 +258,7 @@ namespace ElroNex.WebServiceAPI
                         if (client.ResponseHeaders != null)
                         {
                             string cook = client.ResponseHeaders.Get("Set-Cookie");
-                            cookie = cook.Substring(cook.IndexOf("pwdman_session"));
+                            cookie = cook != null && cook.Contains("pwdman_session") ? cook.Substring(cook.IndexOf("pwdman_session")) : cookie;
                         }
                         WebClientPool.ReturnToPool(client);
                         return res;
@@ -324,7 +327,7 @@ namespace ElroNex.WebServiceAPI
                         if (client.ResponseHeaders != null)
                         {
                             string cook = client.ResponseHeaders.Get("Set-Cookie");
-                            cookie = cook.Substring(cook.IndexOf("pwdman_session"));
+                            cookie = cook != null && cook.Contains("pwdman_session") ? cook.Substring(cook.IndexOf("pwdman_session")) : cookie;
                         }
                         WebClientPool.ReturnToPool(client);
                         return UTF8Encoding.UTF8.GetString(response);

@@ -832,10 +832,10 @@ namespace ElroNex.WebServiceAPI
             {
                 ByteArrayContent image = new ByteArrayContent(File.ReadAllBytes(imageFileName));
                 // The MIME type is looked up from the file extension in the Windows registry's
-                // HKEY_CLASSES_ROOT Content Type value. Registry.GetValue returns null when the
-                // key or value is missing, and that null is handed to MediaTypeHeaderValue.Parse.
+                // HKEY_CLASSES_ROOT Content Type value; an extension without one is sent as
+                // application/octet-stream.
                 string mimeType = Registry.GetValue("HKEY_CLASSES_ROOT\\" + Path.GetExtension(imageFileName), "Content Type", null) as string;
-                image.Headers.ContentType = MediaTypeHeaderValue.Parse(mimeType);
+                image.Headers.ContentType = MediaTypeHeaderValue.Parse(mimeType ?? "application/octet-stream");
 
                 // Specify Type [image]
                 formContent.Add(image, "\"image\"", Path.GetFileName(imageFileName));
@@ -884,14 +884,12 @@ namespace ElroNex.WebServiceAPI
 
                 // Convert the ByteArray to ByteArrayContent for Form.
                 ByteArrayContent image = new ByteArrayContent(bytes);
-                // The content type and upload file name come from the extension of strIconUri, not
-                // from the PNG encoding above. For example, a ".jpg" URI labels PNG bytes as the
-                // registry's type for .jpg.
-                string mimeType = Registry.GetValue("HKEY_CLASSES_ROOT\\" + Path.GetExtension(strIconUri), "Content Type", null) as string;
-                image.Headers.ContentType = MediaTypeHeaderValue.Parse(mimeType);
+                // The bytes are PNG whatever the extension of strIconUri, so they are labelled and
+                // named as PNG.
+                image.Headers.ContentType = MediaTypeHeaderValue.Parse("image/png");
 
                 // Specify Type [image]
-                formContent.Add(image, "\"image\"", Path.GetFileName(strIconUri));
+                formContent.Add(image, "\"image\"", Path.ChangeExtension(Path.GetFileName(strIconUri), ".png"));
                 formContent.Add(new StringContent("true"), "\"image_only\"");
             }
             else
@@ -1117,18 +1115,17 @@ namespace ElroNex.WebServiceAPI
 
         public static async Task<JObject> CreateFolder(string aFolderName)
         {          
-            // The folder name goes into the URL path unescaped. A name containing "/", "?" or "#"
-            // changes the path or query that is requested.
-            string res = await NetworkCall.Instance.PostRequest(Constants.Instance.API_BASE2 + API_FOLDER_CREATE + aFolderName,"");
+            // The folder name is escaped, so "/", "?" or "#" in it stay part of the name.
+            string res = await NetworkCall.Instance.PostRequest(Constants.Instance.API_BASE2 + API_FOLDER_CREATE + Uri.EscapeDataString(aFolderName),"");
 
             return ParseResponse(res);
         }
 
         public static async Task<JObject> EditFolder(Folder aFolder)
         {
-            // The new name is appended to the path as-is, as in CreateFolder, and the body is
+            // The new name is escaped and appended to the path, as in CreateFolder, and the body is
             // empty.
-            string api = "folders/" + aFolder.Id.ToString() + "/rename/" + aFolder.Name;
+            string api = "folders/" + aFolder.Id.ToString() + "/rename/" + Uri.EscapeDataString(aFolder.Name);
             string res = await NetworkCall.Instance.PostRequest(Constants.Instance.API_BASE2 + api,"");
 
             return ParseResponse(res);
@@ -1466,9 +1463,7 @@ namespace ElroNex.WebServiceAPI
 
         public static async Task<JObject> CallIconFinderApi(string query)
         {
-            // The query is inserted into the URL unescaped, so spaces or "&" in it change the
-            // request.
-            String url = String.Format(API_ICON_FINDER, query);
+            String url = String.Format(API_ICON_FINDER, Uri.EscapeDataString(query));
             try
             {
                 var webClient = new WebClient();

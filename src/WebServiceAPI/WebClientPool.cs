@@ -38,6 +38,7 @@ namespace ElroNex.WebServiceAPI
         }
 
         //Put the object back in the pool
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void ReturnToPool(WebClient item)
         {
             // A client is only dropped from the list once the pool holds more than 10; otherwise
