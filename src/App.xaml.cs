@@ -54,9 +54,9 @@ namespace ElroNex
             RegistryKey Regkey;
 
             if (Environment.Is64BitOperatingSystem)
-                Regkey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\WOW6432Node\Microsoft\Internet Explorer\Main\FeatureControl\FEATURE_BROWSER_EMULATION", true);
+                Regkey = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\WOW6432Node\Microsoft\Internet Explorer\Main\FeatureControl\FEATURE_BROWSER_EMULATION");
             else
-                Regkey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Internet Explorer\Main\FeatureControl\FEATURE_BROWSER_EMULATION", true);
+                Regkey = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\Internet Explorer\Main\FeatureControl\FEATURE_BROWSER_EMULATION");
 
             // Ví dụ : <add key="OutlookBrowser.exe" value="9999"/> => giả lập phiên bản 9999 
             Regkey.SetValue(thisAppName.ManifestModule.Name, 8000, RegistryValueKind.DWord);
@@ -213,10 +213,12 @@ namespace ElroNex
             Assembly thisExe = Assembly.GetEntryAssembly();
             string[] file = thisExe.GetManifestResourceNames();
 
-            System.IO.Stream stream = thisExe.GetManifestResourceStream(ResourceName);
-            byte[] ba = new Byte[(int)stream.Length];
-            stream.Read(ba, 0, (int)stream.Length);
-            return ba;
+            using (System.IO.Stream stream = thisExe.GetManifestResourceStream(ResourceName))
+            {
+                byte[] ba = new Byte[(int)stream.Length];
+                stream.Read(ba, 0, (int)stream.Length);
+                return ba;
+            }
         }
 
         public class GAPostData
@@ -286,15 +288,15 @@ namespace ElroNex
         public static async void SendAnalyticsScreenView(string screenName)
         {
             GAPostDataScreenView data = new GAPostDataScreenView();
-            data.ScreenName = HttpUtility.UrlPathEncode(screenName);
+            data.ScreenName = Uri.EscapeDataString(screenName);
             data.SendAsync();
         }
 
         public static async void SendAnalyticsEvent(string eventCategory, string eventAction)
         {
             GAPostDataEvent data = new GAPostDataEvent();
-            data.Category = HttpUtility.UrlPathEncode(eventCategory);
-            data.Action = HttpUtility.UrlPathEncode(eventAction);
+            data.Category = Uri.EscapeDataString(eventCategory);
+            data.Action = Uri.EscapeDataString(eventAction);
             data.SendAsync();
         }
 

@@ -240,8 +240,8 @@ namespace ElroNex
             DataObjects.JSONParser.ParseTeamDetails(resp, out members, out creators, out createdOn, out createdBy);
 
             Members = new ObservableCollection<Member>(members);
-            // Snapshot of the members selected at load, used to restore the selection when an
-            // update fails.
+            // Snapshot of the selected members, used to restore the selection when an update
+            // fails; each successful update replaces it.
             foreach (Member creator in Members)
             {
                 CurrentSelectedList.Add(creator);
@@ -282,18 +282,27 @@ namespace ElroNex
 
                 TeamIds.Add(Convert.ToString(Team.Id));
                 Mouse.OverrideCursor = Cursors.Wait;
-                JObject response = await TeamsServiceAPI.InviteUser(emails[0], TeamIds, false);
+                JObject response = null;
+                List<string> replies = new List<string>();
+                foreach (string email in emails)
+                {
+                    response = await TeamsServiceAPI.InviteUser(email.Trim(), TeamIds, false);
+                    if (response == null)
+                        break;
+                    replies.Add(response["response"].ToString());
+                }
                 Mouse.OverrideCursor = null;
 
-                // Any non-null response shows the service's own "response" text and clears the
-                // box.
+                // When every call got a response, the service's own "response" texts are shown and
+                // the box is cleared; otherwise the box keeps the addresses not yet invited.
                 if (response != null)
                 {
-                    App.ShowMessage(response["response"].ToString(), true);
+                    App.ShowMessage(string.Join("\n", replies), true);
                     EmailToinvite.Text = "";
                 }
                 else
                 {
+                    EmailToinvite.Text = string.Join(",", emails.Skip(replies.Count));
                     App.ShowMessage("Failed to invite user", true);
                 }
 
@@ -320,6 +329,10 @@ namespace ElroNex
                 OrgMembersList.SelectionChanged += OrgMembersList_SelectionChanged;
 
                 App.ShowMessage("Failed to update members to this team", true);
+            }
+            else
+            {
+                CurrentSelectedList = OrgMembersList.SelectedItems.Cast<Member>().ToList();
             }
         }
 

@@ -45,6 +45,7 @@ namespace ElroNex.Windows
             set
             {
                 _ScreenTitle = value;
+                RaisePropertyChanged(nameof(ScreenTitle));
             }
         }
 
@@ -55,6 +56,7 @@ namespace ElroNex.Windows
             set
             {
                 _IsAddFolder = value;
+                RaisePropertyChanged(nameof(IsAddFolder));
             }
         }
 

@@ -35,7 +35,7 @@ namespace ElroNex.Windows
         {
             this.IsEnabled = false;
             List<String> TeamIds = new List<string>();
-            // Only the text before the first comma is sent; any further addresses are ignored.
+            // Each comma-separated address is invited in turn; a failed call stops the rest.
             string[] emailAddress = InviteEmail.Text.Split(',');
 
             foreach (Team t in AllTeamsListBox.SelectedItems)
@@ -45,13 +45,21 @@ namespace ElroNex.Windows
             Mouse.OverrideCursor = Cursors.Wait;
             // MakeAdminBtn.IsChecked is read with .Value, which assumes the toggle is never in the
             // indeterminate (null) state.
-            JObject response = await TeamsServiceAPI.InviteUser(emailAddress[0], TeamIds, MakeAdminBtn.IsChecked.Value);
+            JObject response = null;
+            List<string> replies = new List<string>();
+            foreach (string email in emailAddress)
+            {
+                response = await TeamsServiceAPI.InviteUser(email.Trim(), TeamIds, MakeAdminBtn.IsChecked.Value);
+                if (response == null)
+                    break;
+                replies.Add(response["response"].ToString());
+            }
             Mouse.OverrideCursor = null;
-            // A null response means the call failed; otherwise the server's "response" field is
+            // A null response means a call failed; otherwise the server's "response" fields are
             // shown as-is.
             if (response != null)
             {
-                App.ShowMessage(response["response"].ToString(), true);
+                App.ShowMessage(string.Join("\n", replies), true);
                 InviteEmail.Text = "";
             }
             else

@@ -80,6 +80,7 @@ namespace ElroNex.Windows
                     }
                     else
                     {
+                        RecordProgressContainer.Visibility = Visibility.Hidden;
                         App.ShowMessage(ErrorReceived.Message, true);
                     }
                 }
