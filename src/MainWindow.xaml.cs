@@ -1186,7 +1186,7 @@ namespace ElroNex
                 }
                 Record record = User.Instance.AllRecords.FirstOrDefault(x => x.Id == Notif.RecordId);
                 RecordsListBox.SelectedItem = record;
-                RecordsListBox.ScrollIntoView((object)record);
+                RecordsListBox.ScrollIntoView(record);
                 NotificationsPopup.IsOpen = false;
             }
         }
@@ -1507,7 +1507,7 @@ namespace ElroNex
 
                 case EnumSelectedList.eTeamRecords:
                     User.Instance.AllRecords.Remove(record);
-                    var team = (Team)((ListBox)TeamsListBox).SelectedItem;
+                    var team = (Team)TeamsListBox.SelectedItem;
                     team.Records.Remove(record);
                     OfflineDataManager.DeleteRecord(record.Id);
                     RefreshRecordsListView(team.Records);
