@@ -335,16 +335,16 @@ namespace ElroNex
             if (categories != null)
             {
                 User.Instance.TemplatesJson=categories;
-                List<RecordType> records = JSONParser.ParseRecordTypes(categories);
-                var list = records.OrderBy(r => r.Name).ToList();
+                List<RecordType> recordTypes = JSONParser.ParseRecordTypes(categories);
+                var sortedTypes = recordTypes.OrderBy(r => r.Name).ToList();
                 RecordDetailsCtrlEdit.RecordTypeList.Clear();
-                RecordDetailsCtrlEdit.RecordTypeList.AddRange(list);
+                RecordDetailsCtrlEdit.RecordTypeList.AddRange(sortedTypes);
                 RecordDetailsCtrlEdit.TypesCombo.ItemsSource = RecordDetailsCtrlEdit.RecordTypeList;
                 RecordDetailsCtrlEdit.TypesCombo.Items.Refresh();
                 if(RecordDetailsCtrlEdit.TypesCombo.Items.Count>0){
                     RecordDetailsCtrlEdit.TypesCombo.SelectedIndex = 0;
                 }
-                GlobalData.SetAllRecords(records);
+                GlobalData.SetAllRecords(recordTypes);
 
             }
 
