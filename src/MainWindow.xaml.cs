@@ -1061,12 +1061,12 @@ namespace ElroNex
         private async void ChangeEditors_Click(object sender, RoutedEventArgs e)
         {
             List<int> RecordIds = RecordsListBox.SelectedItems.Cast<Record>().Select(x => x.Id).ToList();
-            MultiSelectWindow VisibilityTeamsWindow = new MultiSelectWindow(User.Instance.Organization.Members.ToList<Item>(), "Select editors for these records");
-            bool? dialogResult = VisibilityTeamsWindow.ShowDialog();
+            MultiSelectWindow EditorsWindow = new MultiSelectWindow(User.Instance.Organization.Members.ToList<Item>(), "Select editors for these records");
+            bool? dialogResult = EditorsWindow.ShowDialog();
             if (dialogResult == true)
             {
-                List<Member> SelectedTeams = VisibilityTeamsWindow.SelectedItems.Cast<Member>().ToList();
-                var jsonObject = await TeamsServiceAPI.UpdateRecordPermissions(RecordIds, SelectedTeams);
+                List<Member> SelectedEditors = EditorsWindow.SelectedItems.Cast<Member>().ToList();
+                var jsonObject = await TeamsServiceAPI.UpdateRecordPermissions(RecordIds, SelectedEditors);
                 if (jsonObject != null)
                 {
                     App.ShowMessage(jsonObject["response"].ToString(),true);
