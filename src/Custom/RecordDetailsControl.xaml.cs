@@ -1888,7 +1888,7 @@ namespace ElroNex.Custom
                 Folder selectedFolder = (Folder)foldersCmb.SelectedItem;
                 if (selectedFolder != null)
                 {
-                    this.currentFolder = (Folder)selectedFolder;
+                    this.currentFolder = selectedFolder;
                     // Outside edit mode the folder is saved at once; while editing, SaveRecord
                     // applies it.
                     if (!IsEditing)
