@@ -1522,8 +1522,8 @@ namespace ElroNex.Custom
         {
             // Copies the stored value from the box's Tag rather than its text, so a masked field
             // still copies the real value.
-            RecordField txtboxForValue = (RecordField)TreeHelper.FindChild<TextBox>(VisualTreeHelper.GetParent(VisualTreeHelper.GetParent(VisualTreeHelper.GetParent((Button)sender))), "Value").Tag;
-            Clipboard.SetText(txtboxForValue.Value);
+            RecordField field = (RecordField)TreeHelper.FindChild<TextBox>(VisualTreeHelper.GetParent(VisualTreeHelper.GetParent(VisualTreeHelper.GetParent((Button)sender))), "Value").Tag;
+            Clipboard.SetText(field.Value);
         }
 
         private void TypesCombo_Loaded(object sender, RoutedEventArgs e)
@@ -1909,11 +1909,11 @@ namespace ElroNex.Custom
         {
             if (FoldersCombo.ItemsSource != null && CurrentRecord != null)
             {
-                ObservableCollection<Folder> recordsList = (ObservableCollection<Folder>)(FoldersCombo.ItemsSource);
-                Folder folder = recordsList.ToList().Where(r => r.Id == CurrentRecord.FolderId).FirstOrDefault();
+                ObservableCollection<Folder> foldersList = (ObservableCollection<Folder>)(FoldersCombo.ItemsSource);
+                Folder folder = foldersList.ToList().Where(r => r.Id == CurrentRecord.FolderId).FirstOrDefault();
                 if (folder != null)
                 {
-                    int position = recordsList.IndexOf(folder);
+                    int position = foldersList.IndexOf(folder);
                     if (position != -1)
                         FoldersCombo.SelectedIndex = position;
                     else
@@ -1935,14 +1935,14 @@ namespace ElroNex.Custom
             // No call is made when the chosen folder is already the record's folder.
             if (CurrentRecord.FolderId != this.currentFolder.Id)
             {
-                IList<int> list = new int[] { CurrentRecord.Id };
+                IList<int> recordIds = new int[] { CurrentRecord.Id };
                 // With the default "(no folder)", not one picked from the list, and a record
                 // already in a folder, the record's own folder is sent.
                 if (this.currentFolder.Id == 0 && CurrentRecord.FolderId > 0 && !AllFolders.Contains(this.currentFolder))
                 {
                     currentFolder.Id = CurrentRecord.FolderId;
                 }
-                var ret = await ViewModel.Instance.AddRecordToFolder(this.currentFolder.Id, list);
+                var ret = await ViewModel.Instance.AddRecordToFolder(this.currentFolder.Id, recordIds);
                 if (ret.Code == ElroNex.DataObjects.ServiceAPIErrorCode.None)
                 {
                     CurrentRecord.FolderId = this.currentFolder.Id;
