@@ -27,34 +27,34 @@ namespace ElroNex.DataBinding
                 // that culture; a non-string or unparsable value lands in the catch and is shown
                 // unchanged.
                 DateTime OldDate = DateTime.Parse((string)value, FormatProvider);
-                DateTime time1 = DateTime.UtcNow;
+                DateTime now = DateTime.UtcNow;
 
                 // Assumes the parsed value is UTC; a local time would be off by the zone offset. A
                 // future time gives a negative span and falls into the first branch.
-                TimeSpan time2 = time1.Subtract(OldDate);
+                TimeSpan elapsed = now.Subtract(OldDate);
 
-                if (time2.TotalSeconds <= 1)
+                if (elapsed.TotalSeconds <= 1)
                 {
                     returnVal = "1 sec ago";
                 }
-                else if (time2.TotalMinutes < 1)
+                else if (elapsed.TotalMinutes < 1)
                 {
                     // Seconds is the component, not the total; under one minute they are equal,
                     // e.g. 42.7 s gives "42 secs ago".
-                    returnVal = time2.Seconds + " secs ago";
+                    returnVal = elapsed.Seconds + " secs ago";
                 }
-                else if (time2.TotalHours < 1)
+                else if (elapsed.TotalHours < 1)
                 {
-                    returnVal = time2.Minutes + (time2.Minutes == 1 ? " min" : " mins") + " ago";
+                    returnVal = elapsed.Minutes + (elapsed.Minutes == 1 ? " min" : " mins") + " ago";
                 }
-                else if (time2.TotalDays < 1)
+                else if (elapsed.TotalDays < 1)
                 {
-                    returnVal = time2.Hours + (time2.Hours == 1 ? " hour" : " hours") + " ago";
+                    returnVal = elapsed.Hours + (elapsed.Hours == 1 ? " hour" : " hours") + " ago";
                 }
                 else
                 {
                     // Days has no upper unit, so 400 days shows as "400 days ago".
-                    returnVal = time2.Days + (time2.Days == 1 ? " day" : " days") + " ago";
+                    returnVal = elapsed.Days + (elapsed.Days == 1 ? " day" : " days") + " ago";
                 }
 
                 return returnVal;
