@@ -454,16 +454,16 @@ namespace ElroNex.DataObjects
             // Returns an empty list when the reply is null or has no teams.
             if (JResult != null && JResult["teams"] != null && JResult["teams"].HasValues)
             {
-                foreach (JObject obj in JResult["teams"])
+                foreach (JObject jsonTeam in JResult["teams"])
                 {
                     Team newTeam = new Team
                     {
-                        Id = (int)obj["id"],
-                        Name = (string)obj["name"],
-                        MemberCount = (int)obj["userCount"],
-                        RecordCount = (int)obj["recordCount"],
-                        IsCreator = Convert.ToBoolean ((int)obj["is_creator"]),
-                        IsAdmin = Convert.ToBoolean ((int)obj["is_admin"])
+                        Id = (int)jsonTeam["id"],
+                        Name = (string)jsonTeam["name"],
+                        MemberCount = (int)jsonTeam["userCount"],
+                        RecordCount = (int)jsonTeam["recordCount"],
+                        IsCreator = Convert.ToBoolean ((int)jsonTeam["is_creator"]),
+                        IsAdmin = Convert.ToBoolean ((int)jsonTeam["is_admin"])
                     };
 
                     TeamsList.Add (newTeam);
@@ -484,14 +484,14 @@ namespace ElroNex.DataObjects
                 {
                     foreach (var icon in JResult["icons"] as JArray)
                     {
-                        foreach (JObject icons in ((JObject)icon)["raster_sizes"] as JArray)
+                        foreach (JObject rasterSize in ((JObject)icon)["raster_sizes"] as JArray)
                         {
                             int icon_size = 0;
                             // Only sizes above 60 are taken, and the break keeps just the first
                             // such size per icon.
-                            if (int.TryParse (icons["size"].ToString (), out icon_size) && icon_size > 60)
+                            if (int.TryParse (rasterSize["size"].ToString (), out icon_size) && icon_size > 60)
                             {
-                                JArray format_array = icons["formats"] as JArray;
+                                JArray format_array = rasterSize["formats"] as JArray;
                                 foreach (var format in format_array)
                                 {
                                     try
