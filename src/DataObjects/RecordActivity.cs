@@ -22,11 +22,11 @@ namespace ElroNex.DataObjects
                 // throws.
                 foreach (JObject activity in JResult["response"] as JArray)
                 {
-                    RecordActivity _record = new RecordActivity();
-                    _record.Description = activity["description"].ToString();
-                    _record.CreatedAt = activity["created_at"].ToString();
-                    _record.UserName = activity["name"].ToString();
-                    result.Add(_record);
+                    RecordActivity _activity = new RecordActivity();
+                    _activity.Description = activity["description"].ToString();
+                    _activity.CreatedAt = activity["created_at"].ToString();
+                    _activity.UserName = activity["name"].ToString();
+                    result.Add(_activity);
                 }
             }
 
