@@ -199,7 +199,7 @@ namespace ElroNex
                 {
                     for (int index = 0; index < FirstLetters.Count; index++)
                     {
-                        if (Convert.ToChar(FirstLetters[index]) == firstLetter)
+                        if (FirstLetters[index] == firstLetter)
                         {
                             DescRecords[index].Add(JRecord);
                             isHavingFirstLetter = true;
