@@ -94,7 +94,7 @@ namespace ElroNex
 
         internal static async Task<JObject> GetAllRecords()
         {
-            var task = await Task.Factory.StartNew<JObject>(() =>
+            return await Task.Factory.StartNew<JObject>(() =>
             {
                 Database.OfflineDatabase.Instance.Open();
 
@@ -105,13 +105,11 @@ namespace ElroNex
                 JrecordsObj.Add("records", JorganizedRecord);
                 return JrecordsObj;
             });
-
-            return task;
         }
 
         internal static async Task<JObject> GetAllUserRecords()
         {
-            var task = await Task.Factory.StartNew<JObject>(() =>
+            return await Task.Factory.StartNew<JObject>(() =>
             {
                 Database.OfflineDatabase.Instance.Open();
 
@@ -120,13 +118,11 @@ namespace ElroNex
                 JrecordsObj.Add("records", JorganizedRecord);
                 return JrecordsObj;
             });
-
-            return task;
         }
 
         internal static async Task<JObject> GetAllSharedRecords()
         {
-            var task = await Task.Factory.StartNew<JObject>(() =>
+            return await Task.Factory.StartNew<JObject>(() =>
             {
                 Database.OfflineDatabase.Instance.Open();
 
@@ -135,13 +131,11 @@ namespace ElroNex
                 JrecordsObj.Add("records", JorganizedRecord);
                 return JrecordsObj;
             });
-
-            return task;
         }
 
         internal static async Task<JObject> GetAllFavoriteRecords()
         {
-            var task = await Task.Factory.StartNew<JObject>(() =>
+            return await Task.Factory.StartNew<JObject>(() =>
             {
                 Database.OfflineDatabase.Instance.Open();
 
@@ -150,13 +144,11 @@ namespace ElroNex
                 JrecordsObj.Add("records", JorganizedRecord);
                 return JrecordsObj;
             });
-
-            return task;
         }
 
         internal static async Task<JObject> GetTeamRecords(int teamId)
         {
-            var task = await Task.Factory.StartNew<JObject>(() =>
+            return await Task.Factory.StartNew<JObject>(() =>
             {
                 Database.OfflineDatabase.Instance.Open();
 
@@ -166,8 +158,6 @@ namespace ElroNex
                 JrecordsObj.Add("records", JorganizedRecord);
                 return JrecordsObj;
             });
-
-            return task;
         }
 
         /// <summary>
@@ -262,22 +252,20 @@ namespace ElroNex
 
         internal static async Task<JObject> GetAllTemplates()
         {
-            var task = await Task.Factory.StartNew<JObject>(() =>
+            return await Task.Factory.StartNew<JObject>(() =>
             {
                 Database.OfflineDatabase.Instance.Open();
                 return JObject.Parse(Database.OfflineDatabase.Instance.GetAllTemplates());
             });
-            return task;
         }
 
         internal static async Task<JObject> GetAllFolders()
         {
-            var task = await Task.Factory.StartNew<JObject>(() =>
+            return await Task.Factory.StartNew<JObject>(() =>
             {
                 Database.OfflineDatabase.Instance.Open();
                 return JObject.Parse(Database.OfflineDatabase.Instance.GetAllFolders());
             });
-            return task;
         }
 
         /// <summary>
