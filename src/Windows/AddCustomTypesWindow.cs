@@ -131,12 +131,12 @@ namespace ElroNex.Windows
                 // The owner is either MainWindow or a ManageTypesWindow owned by MainWindow; any
                 // other owner makes these casts throw. In the second case the manage list is
                 // refetched as well.
-                if (((MahApps.Metro.Controls.MetroWindow)this.Owner).GetType() == (typeof(MainWindow)))
-                    await ((MainWindow)((MahApps.Metro.Controls.MetroWindow)this.Owner)).LoadTemplates();
+                if (this.Owner.GetType() == (typeof(MainWindow)))
+                    await ((MainWindow)this.Owner).LoadTemplates();
                 else
                 {
-                    await ((MainWindow)((MahApps.Metro.Controls.MetroWindow)this.Owner).Owner).LoadTemplates();
-                    ((ManageTypesWindow)((MahApps.Metro.Controls.MetroWindow)this.Owner)).FetchData();
+                    await ((MainWindow)this.Owner.Owner).LoadTemplates();
+                    ((ManageTypesWindow)this.Owner).FetchData();
                 }
                     
                 RecordProgressContainer.Visibility = Visibility.Collapsed;

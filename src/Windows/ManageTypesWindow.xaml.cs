@@ -71,7 +71,7 @@ namespace ElroNex.Windows
                 {
                     RecordProgressContainer.Visibility = Visibility.Visible;
                     RecordType delType = (RecordType)(sender as System.Windows.Controls.Button).Tag;
-                    ErrorObj ErrorReceived = (ErrorObj) await ViewModel.Instance.DeleteRecordType(delType.Id);
+                    ErrorObj ErrorReceived = await ViewModel.Instance.DeleteRecordType(delType.Id);
                     if (ErrorReceived.Code == 0)
                     {
                         await ((MainWindow)this.Owner).LoadTemplates();
