@@ -72,7 +72,7 @@ namespace ElroNex.Windows
                     RecordProgressContainer.Visibility = Visibility.Visible;
                     RecordType delType = (RecordType)(sender as System.Windows.Controls.Button).Tag;
                     ErrorObj ErrorReceived = await ViewModel.Instance.DeleteRecordType(delType.Id);
-                    if (ErrorReceived.Code == 0)
+                    if (ErrorReceived.Code == ErrorObj.ErrorCode.Success)
                     {
                         await ((MainWindow)this.Owner).LoadTemplates();
                         FetchData();
