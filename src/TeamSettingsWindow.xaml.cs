@@ -242,9 +242,9 @@ namespace ElroNex
             Members = new ObservableCollection<Member>(members);
             // Snapshot of the selected members, used to restore the selection when an update
             // fails; each successful update replaces it.
-            foreach (Member creator in Members)
+            foreach (Member member in Members)
             {
-                CurrentSelectedList.Add(creator);
+                CurrentSelectedList.Add(member);
             }
             // Creators are listed but not selected; if more than one has IsCreator, the last one's
             // picture is shown.

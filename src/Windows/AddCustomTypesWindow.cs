@@ -195,16 +195,16 @@ namespace ElroNex.Windows
                 return false;
             }
 
-            bool anyDataEntered = true;
+            bool allLabelsBlank = true;
             for (int i = 0; i < RecordType.TypeFields.Count; i++)
             {
                 if (this.RecordType.TypeFields[i].Label.Trim().Length > 0)
                 {
-                    anyDataEntered = false;
+                    allLabelsBlank = false;
                     break;
                 }
             }
-            if (anyDataEntered)
+            if (allLabelsBlank)
             {
                 App.ShowMessage(string.Format(App.LoadString("PleaseFillField"), ""), true);
                 return false;
