@@ -8,11 +8,11 @@ namespace ElroNex
     /// </summary>
     static class GlobalData
     {
-        public static List<RecordType> AllRecords { get; private set; }
+        public static List<RecordType> AllRecordTypes { get; private set; }
 
-        public static void SetAllRecords(List<RecordType> types)
+        public static void SetAllRecordTypes(List<RecordType> types)
         {
-            AllRecords = types;
+            AllRecordTypes = types;
         }
     }
 }

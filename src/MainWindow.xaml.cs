@@ -344,7 +344,7 @@ namespace ElroNex
                 if(RecordDetailsCtrlEdit.TypesCombo.Items.Count>0){
                     RecordDetailsCtrlEdit.TypesCombo.SelectedIndex = 0;
                 }
-                GlobalData.SetAllRecords(recordTypes);
+                GlobalData.SetAllRecordTypes(recordTypes);
 
             }
 
@@ -571,12 +571,12 @@ namespace ElroNex
 
 
         /// <summary>
-        /// Type names come from GlobalData.AllRecords, the template list filled by LoadTemplates.
+        /// Type names come from GlobalData.AllRecordTypes, the template list filled by LoadTemplates.
         /// When it is empty, templates are loaded first.
         /// </summary>
         public async Task CheckTypeNameInOriginalData(ObservableCollection<Record> AllRecords)
         {
-            if (GlobalData.AllRecords !=null && GlobalData.AllRecords.Count > 0){
+            if (GlobalData.AllRecordTypes !=null && GlobalData.AllRecordTypes.Count > 0){
                 AddTypeNameInOriginalData(AllRecords);
             }
             else{
@@ -595,7 +595,7 @@ namespace ElroNex
             foreach (var record in AllRecords){
                 if (record.TypeName != null)
                     return;
-                List<RecordType> types = GlobalData.AllRecords.Where(t => t.Id == record.TypeId).ToList();
+                List<RecordType> types = GlobalData.AllRecordTypes.Where(t => t.Id == record.TypeId).ToList();
                 if (types.Count > 0)
                 {
                     var type = types.FirstOrDefault();
